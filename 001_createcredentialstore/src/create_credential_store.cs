@@ -195,7 +195,7 @@ namespace create_credential_store
 				// A null password is passed as meaning "no password"; the response file maps an
 				// empty line to null for the same case.
 				keys.Password = null;
-				keys.Method = SecurityKeys.EncryptionMethod.ePrivateProtect;
+				keys.Method = SecurityKeys.EncryptionMethod.PROTECT_DATA;
 				keys.CreateKeys();
 				SaveStoreToRegistry( keys );
 			}
@@ -262,9 +262,9 @@ namespace create_credential_store
 				// The earlier check leaves only these three values, so Method is always set here.
 				switch ( method )
 				{
-					case "protect": keys.Method = SecurityKeys.EncryptionMethod.ePrivateProtect; break;
-					case "symmetric": keys.Method = SecurityKeys.EncryptionMethod.eSymmetric; break;
-					case "none": keys.Method = SecurityKeys.EncryptionMethod.eNone; break;
+					case "protect": keys.Method = SecurityKeys.EncryptionMethod.PROTECT_DATA; break;
+					case "symmetric": keys.Method = SecurityKeys.EncryptionMethod.SYMMETRIC_KEY; break;
+					case "none": keys.Method = SecurityKeys.EncryptionMethod.NONE; break;
 				}
 				keys.CreateKeys();
 
@@ -370,7 +370,7 @@ namespace create_credential_store
 			Console.WriteLine();
 			// Protect is set before asking so it serves as the starting choice offered by
 			// GetEncryptionMethod.
-			keys.Method = SecurityKeys.EncryptionMethod.ePrivateProtect;
+			keys.Method = SecurityKeys.EncryptionMethod.PROTECT_DATA;
 			keys.GetEncryptionMethod( true );
 			keys.CreateKeys();
 

@@ -455,8 +455,7 @@ namespace PrilaBex
                     case "init":
                         {
                             xwriter.WriteElementString("key", (string)_data["key"]);
-                            // The in-memory key for this element is "host".
-                            xwriter.WriteElementString("active_host", (string)_data["host"]);
+                            xwriter.WriteElementString("active_host", (string)_data["active_host"]);
                             xwriter.WriteElementString("active_port", (string)_data["active_port"]);
                             break;
                         }

@@ -415,7 +415,7 @@ namespace PrilaBex {
                 info.OS = Environment.OSVersion.VersionString;
                 // The architecture reflects this service's own pointer size, so a 32-bit service
                 // on a 64-bit machine reports x86.
-                info.Arch = IntPtr.Size == 8 ? HostInfo.ARCH.ARCH_X64 : HostInfo.ARCH.ARCH_X86;
+                info.Arch = IntPtr.Size == 8 ? HostInfo.ARCH.WIN64 : HostInfo.ARCH.WIN32;
                 info.NumCPUs = Environment.ProcessorCount;
                 // Free disk is the sum over fixed drives only, in bytes.
                 info.FreeDisk = 0;

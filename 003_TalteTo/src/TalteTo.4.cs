@@ -472,7 +472,7 @@ namespace TalteTo
             StringBuilder s = new StringBuilder();
             s.AppendLine(info.OS);
             // Anything other than ARCH_x86 is shown as Win64.
-            s.AppendFormat("{0} - {1}\n", info.Arch == HostInfo.ARCH.ARCH_x86 ? "Win32" : "Win64", info.ArchString);
+            s.AppendFormat("{0} - {1}\n", info.Arch == HostInfo.ARCH.WIN32 ? "Win32" : "Win64", info.ArchString);
             s.AppendFormat("CPU: {0}\n", info.CPU);
             s.AppendFormat("CPU name: {0}\n", info.CPUName);
             s.AppendFormat("Number of CPUs: {0}\n", info.NumCPUs);
@@ -889,7 +889,7 @@ namespace TalteTo
         private void SetSubItems(ListViewItem item, HostInfo info)
         {
             item.SubItems[1].Text = info.Version;
-            item.SubItems[2].Text = info.Arch == HostInfo.ARCH.ARCH_x86 ? "Win32" : "Win64";
+            item.SubItems[2].Text = info.Arch == HostInfo.ARCH.WIN32 ? "Win32" : "Win64";
             item.SubItems[3].Text = info.ArchString;
             item.SubItems[4].Text = info.NumCPUs.ToString();
             item.SubItems[5].Text = info.Memory.ToString();

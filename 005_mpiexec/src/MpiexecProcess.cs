@@ -34,16 +34,16 @@ namespace mpiexec
 
 			if(message.bad_exe_path != "" || message.missing_dlls != "")
 			{
-				vnode[index].state = PrilaBex.VerifiedNode.VerificationState.Error;
+				vnode[index].state = PrilaBex.VerifiedNode.VerificationState.BAD;
 				return;
 			}
 			if(message.bad_wdir != "" || message.missing_delayed_dlls != "")
 			{
-				vnode[index].state = PrilaBex.VerifiedNode.VerificationState.Warning;
+				vnode[index].state = PrilaBex.VerifiedNode.VerificationState.OK;
 				return;
 			}
 
-			vnode[index].state = PrilaBex.VerifiedNode.VerificationState.Success;
+			vnode[index].state = PrilaBex.VerifiedNode.VerificationState.GOOD;
 		}
 
 		/// <summary>
@@ -86,7 +86,7 @@ namespace mpiexec
 						sb.AppendFormat("\r\n{0}={1}",s,ex.Data[s]);
 					}
 					vnode[node.iproc].error_msg = sb.ToString();
-					vnode[node.iproc].state = PrilaBex.VerifiedNode.VerificationState.Error;
+					vnode[node.iproc].state = PrilaBex.VerifiedNode.VerificationState.BAD;
 					return;
 				}
 
@@ -190,14 +190,14 @@ namespace mpiexec
 				{
 					// Let the main thread print the error, otherwise the message can come out at unpredictable times
 					vnode[node.iproc].error_msg = sb.ToString();
-					vnode[node.iproc].state = PrilaBex.VerifiedNode.VerificationState.Error;
+					vnode[node.iproc].state = PrilaBex.VerifiedNode.VerificationState.BAD;
 				}
 				else
 				{
 					// node is null here only when the cast of the thread argument failed, so
 					// indexing through it throws again from inside the catch.
 					vnode[node.iproc].error_msg = sb.ToString();
-					vnode[node.iproc].state = PrilaBex.VerifiedNode.VerificationState.Error;
+					vnode[node.iproc].state = PrilaBex.VerifiedNode.VerificationState.BAD;
 				}
 			}
 		}
@@ -317,7 +317,7 @@ namespace mpiexec
                         {
                             // Any single Error makes the run return -1, while Warnings still
                             // return 0. Every node is still printed.
-                            if (vnode[i].state == PrilaBex.VerifiedNode.VerificationState.Error)
+                            if (vnode[i].state == PrilaBex.VerifiedNode.VerificationState.BAD)
                                 retval = -1;
                             string info = vnode[i].GetLaunchInfoString();
                             info = info.TrimEnd(new char[] { '\r', '\n' });

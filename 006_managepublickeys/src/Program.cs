@@ -177,7 +177,7 @@ namespace manage_public_keys
 
                     try
                     {
-                        store = new CredentialStore(password, args[2]);
+                        store = new CredentialStore(args[2], password);
                     }
                     catch (Exception credentialException)
                     {

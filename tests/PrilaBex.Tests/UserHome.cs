@@ -1,0 +1,70 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+
+namespace PrilaBex.Tests
+{
+    /// <summary>
+    /// A private HOME and Mono registry for one test, and the programs of the output folder run
+    /// in it the way a user runs them (mono bin/X.exe ...).
+    /// </summary>
+    public class UserHome : IDisposable
+    {
+        public static readonly string Bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "bin"));
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "prilabex-test-" + Guid.NewGuid().ToString("N"));
+
+        public UserHome()
+        {
+            Directory.CreateDirectory(Path.Combine(Dir, "machine"));
+        }
+
+        public string Output;
+        public int ExitCode;
+
+        public Process Start(string exe, string args)
+        {
+            ProcessStartInfo si = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, exe) + "\" " + args);
+            si.UseShellExecute = false;
+            si.RedirectStandardInput = true;
+            si.RedirectStandardOutput = true;
+            si.RedirectStandardError = true;
+            si.WorkingDirectory = Dir;
+            si.EnvironmentVariables["HOME"] = Dir;
+            si.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "machine");
+            si.EnvironmentVariables["MONO_IOMAP"] = "all";
+            si.EnvironmentVariables["PRILABEX_DIR"] = Bin;
+            return Process.Start(si);
+        }
+
+        /// <summary>
+        /// Runs exe to its end with input on stdin; Output holds stdout and stderr.
+        /// </summary>
+        public string Run(string exe, string args, string input = "", int seconds = 60)
+        {
+            Process p = Start(exe, args);
+            StringBuilder output = new StringBuilder();
+            p.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+            p.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
+            p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
+            p.StandardInput.Write(input);
+            p.StandardInput.Close();
+            if (!p.WaitForExit(seconds * 1000))
+            {
+                p.Kill();
+                throw new TimeoutException(exe + " " + args + " did not end: " + output);
+            }
+            p.WaitForExit();
+            ExitCode = p.ExitCode;
+            lock (output) Output = output.ToString();
+            return Output;
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Dir, true); } catch { }
+        }
+    }
+}
