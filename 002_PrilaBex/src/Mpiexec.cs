@@ -179,6 +179,8 @@ namespace PrilaBex
 			if (wildcards.Length == 0)
 				wildcards = @"*.*";
 
+			// The stagers of a -localonly job start through local managers, as the job's ranks do.
+			global_options.localonly = options.localonly;
 			// The same argument list is cloned into every stager node, so all ranks receive
 			// identical copy instructions.
 			ArrayList command_args = new ArrayList();
