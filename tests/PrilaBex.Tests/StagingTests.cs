@@ -6,16 +6,16 @@ namespace PrilaBex.Tests
     /// <summary>
     /// mpiexec -stage: the stagers (pelritor_stager.exe) copy SRC to DEST before the job and
     /// bring the job's new files back after it. The job is a shell script that copies the staged
-    /// in.txt to out.txt in its working directory DEST.
+    /// in.txt to out.txt in DEST.
     /// </summary>
     public class StagingTests
     {
-        static string Job(UserHome home, string src, string options)
+        static string Job(UserHome home, string src, string dest, string options)
         {
-            string dest = Path.Combine(home.Dir, "dest");
+            home.Run("create_credential_store.exe", "-default");
             string job = Path.Combine(home.Dir, "job.sh");
-            File.WriteAllText(job, "cat in.txt > out.txt\necho ran\n");
-            return string.Format("-stage \"{0}\" -stage_dest \"{1}\" {2} -localonly 2 -wdir \"{1}\" /bin/sh \"{3}\"", src, dest, options, job);
+            File.WriteAllText(job, "cd \"$1\" && cat in.txt > out.txt\necho ran\n");
+            return home.Run("mpiexec.exe", string.Format("-stage \"{0}\" -stage_dest \"{1}\" {2} -localonly 2 /bin/sh \"{3}\" \"{1}\"", src, dest, options, job));
         }
 
         static string Source(UserHome home)
@@ -32,7 +32,7 @@ namespace PrilaBex.Tests
             using (UserHome home = new UserHome())
             {
                 string src = Source(home);
-                string output = home.Run("mpiexec.exe", Job(home, src, ""));
+                string output = Job(home, src, Path.Combine(home.Dir, "dest"), "");
                 Assert.Equal(0, home.ExitCode);
                 Assert.DoesNotContain("WARNING", output);
                 Assert.Equal("staged", File.ReadAllText(Path.Combine(home.Dir, "dest", "in.txt")));
@@ -46,7 +46,7 @@ namespace PrilaBex.Tests
             using (UserHome home = new UserHome())
             {
                 string src = Source(home);
-                home.Run("mpiexec.exe", Job(home, src, "-stage_nopull"));
+                Job(home, src, Path.Combine(home.Dir, "dest"), "-stage_nopull");
                 Assert.Equal(0, home.ExitCode);
                 Assert.True(File.Exists(Path.Combine(home.Dir, "dest", "out.txt")), home.Output);
                 Assert.False(File.Exists(Path.Combine(src, "out.txt")));
@@ -61,8 +61,8 @@ namespace PrilaBex.Tests
                 string src = Source(home);
                 File.WriteAllText(Path.Combine(src, "skip.dat"), "no");
                 File.WriteAllText(Path.Combine(src, "sub", "deep.txt"), "deep");
-                home.Run("mpiexec.exe", Job(home, src, "-stage_wildcards *.txt -stage_recursive"));
                 string dest = Path.Combine(home.Dir, "dest");
+                Job(home, src, dest, "-stage_wildcards *.txt -stage_recursive");
                 Assert.Equal("deep", File.ReadAllText(Path.Combine(dest, "sub", "deep.txt")));
                 Assert.False(File.Exists(Path.Combine(dest, "skip.dat")), home.Output);
                 Assert.Equal("staged", File.ReadAllText(Path.Combine(src, "out.txt")));
@@ -75,7 +75,7 @@ namespace PrilaBex.Tests
             using (UserHome home = new UserHome())
             {
                 string src = Path.Combine(home.Dir, "missing");
-                string output = home.Run("mpiexec.exe", Job(home, src, ""));
+                string output = Job(home, src, Path.Combine(home.Dir, "dest"), "");
                 Assert.Contains("The specified directory does not exist: " + src, output);
                 Assert.DoesNotContain("ran", output);
                 Assert.Equal(255, home.ExitCode); // -1
@@ -90,10 +90,7 @@ namespace PrilaBex.Tests
                 string src = Source(home);
                 // The destination lies under a plain file, so no stager can create it.
                 File.WriteAllText(Path.Combine(home.Dir, "file"), "");
-                string job = Path.Combine(home.Dir, "job.sh");
-                File.WriteAllText(job, "echo ran\n");
-                string output = home.Run("mpiexec.exe", string.Format("-stage \"{0}\" -stage_dest \"{1}\" -localonly 2 /bin/sh \"{2}\"",
-                    src, Path.Combine(home.Dir, "file", "dest"), job));
+                string output = Job(home, src, Path.Combine(home.Dir, "file", "dest"), "");
                 Assert.Contains("WARNING: Directory staging failed", output);
                 Assert.Contains("ran", output);
             }
