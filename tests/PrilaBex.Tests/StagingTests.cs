@@ -32,11 +32,16 @@ namespace PrilaBex.Tests
             using (UserHome home = new UserHome())
             {
                 string src = Source(home);
-                string output = Job(home, src, Path.Combine(home.Dir, "dest"), "");
+                string dest = Path.Combine(home.Dir, "dest");
+                // A file that was in DEST before and that the job leaves alone stays there.
+                Directory.CreateDirectory(dest);
+                File.WriteAllText(Path.Combine(dest, "old.txt"), "old");
+                string output = Job(home, src, dest, "");
                 Assert.Equal(0, home.ExitCode);
                 Assert.DoesNotContain("WARNING", output);
-                Assert.Equal("staged", File.ReadAllText(Path.Combine(home.Dir, "dest", "in.txt")));
+                Assert.Equal("staged", File.ReadAllText(Path.Combine(dest, "in.txt")));
                 Assert.Equal("staged", File.ReadAllText(Path.Combine(src, "out.txt")));
+                Assert.False(File.Exists(Path.Combine(src, "old.txt")));
             }
         }
 
