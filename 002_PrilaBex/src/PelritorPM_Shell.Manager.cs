@@ -1,0 +1,208 @@
+namespace PrilaBex {
+    using System;
+    using System.IO;
+    using System.IO.Pipes;
+    using System.Collections;
+    using System.Threading;
+    using System.Diagnostics;
+    using System.Net;
+    using System.Net.Sockets;
+
+    public partial class PelritorPM_Shell
+    {
+        /// <summary>
+        /// Output after the manager's port goes to a log file unless this is cleared (/start, /stop).
+        /// </summary>
+        public static bool RedirectOutput = true;
+        public static bool DebugMode = false;
+        /// <summary>
+        /// Set for `/public_key`: one session with the holder of the given public key (a per-user
+        /// manager, started by StartLocalPM or by the service).
+        /// </summary>
+        public static bool IsManager = false;
+
+        // Every send to a session is made under this lock.
+        private static object session_mutex = new object();
+        // Hand the argument of each new thread over to it (enqueued right before its start).
+        private static Queue pmi_queue = Queue.Synchronized(new Queue());
+        private static Queue output_queue = Queue.Synchronized(new Queue());
+        private static Queue process_queue = Queue.Synchronized(new Queue());
+        private static string launch_exe = null;
+
+        private static TcpListener listener = null;
+        private static ManualResetEvent stop_event = new ManualResetEvent(false);
+
+        /// <summary>
+        /// As a manager, args holds the public key XML, or a read and a write pipe handle: the
+        /// key comes as one line of Base64 of UTF-16 XML from the read handle (as on stdin) and
+        /// the port goes back as one line on the write handle. The port is the first line of
+        /// output; everything after it goes to the log file when RedirectOutput is set.
+        /// </summary>
+        public void OnStart(string[] args) {
+            if (IsManager) {
+                string public_key = args[0];
+                TextWriter port_writer = Console.Out;
+                if (args.Length > 1) {
+                    StreamReader reader = new StreamReader(new AnonymousPipeClientStream(PipeDirection.In, args[0]));
+                    public_key = System.Text.Encoding.Unicode.GetString(Convert.FromBase64String(reader.ReadLine().Trim()));
+                    reader.Close();
+                    port_writer = new StreamWriter(new AnonymousPipeClientStream(PipeDirection.Out, args[1]));
+                }
+                SecurityKeys keys = SecurityKeys.Create(public_key);
+                listener = new TcpListener(IPAddress.Any, 0);
+                listener.Start();
+                port_writer.WriteLine(((IPEndPoint)listener.LocalEndpoint).Port);
+                port_writer.Flush();
+                if (args.Length > 1) {
+                    port_writer.Close();
+                }
+                if (RedirectOutput) {
+                    string log_dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PrilaBex");
+                    Directory.CreateDirectory(log_dir);
+                    StreamWriter log = new StreamWriter(Path.Combine(log_dir, string.Format("PelritorPM.{0}.log", Process.GetCurrentProcess().Id)));
+                    log.AutoFlush = true;
+                    Console.SetOut(TextWriter.Synchronized(log));
+                    Console.SetError(Console.Out);
+                }
+                ParameterizedThreadStart manager_start = new ParameterizedThreadStart(manager_thread_fn);
+                new Thread(manager_start).Start(keys);
+            }
+        }
+
+        public void OnStop() {
+            stop_event.Set();
+            if (listener != null) {
+                listener.Stop();
+            }
+        }
+
+        public void WaitForStop() {
+            stop_event.WaitOne();
+        }
+
+        /// <summary>
+        /// Serves the one session of a manager (the holder of keys' private key), then stops.
+        /// </summary>
+        private static void manager_thread_fn(Object keys) {
+            try {
+                TcpClient client = listener.AcceptTcpClient();
+                listener.Stop();
+                Console.WriteLine("session from {0}", client.Client.RemoteEndPoint);
+                session_fn(new ServerSession(client, (SecurityKeys)keys));
+            } catch (Exception e) {
+                Console.WriteLine("Manager session failed: {0}", e.Message);
+            }
+            stop_event.Set();
+        }
+
+        /// <summary>
+        /// The message loop of one session, until quit (answered once) or the end of the stream.
+        /// </summary>
+        private static void session_fn(ServerSession session) {
+            Process process = null;
+            PMIServerArg pmi_arg = null;
+            DriveMapping map = null;
+            bool quit = false;
+            try {
+                while (!quit) {
+                    Message msg = session.NextMessage();
+                    switch (msg.MessageType) {
+                    case "launch":
+                        try {
+                            map = MapDrives((LaunchMessage)msg);
+                            process = LaunchProcess((LaunchMessage)msg, session, ref pmi_arg);
+                        } catch (Exception e) {
+                            // the PMI forwarder of a process that never started would wait forever
+                            if (pmi_arg != null && !pmi_arg.connected) {
+                                pmi_arg.listener.Stop();
+                            }
+                            ResultMessage result = new ResultMessage();
+                            result.success = false;
+                            result.message = e.Message;
+                            lock(session_mutex) {
+                                session.SendMessage(result);
+                            }
+                        }
+                        break;
+                    case "info":
+                        string request = ((InfoRequestMessage)msg).request;
+                        Message reply;
+                        if (request == "launch_info") {
+                            // the next message is the launch to check, not to run
+                            reply = GetLaunchInfo((LaunchMessage)session.NextMessage());
+                        } else {
+                            reply = new HostInfoMessage(GetHostInfo());
+                        }
+                        lock(session_mutex) {
+                            session.SendMessage(reply);
+                        }
+                        break;
+                    case "input_output":
+                        InputOutputMessage io = (InputOutputMessage)msg;
+                        if (io.io_type == InputOutputMessage.IO_Type.INPUT && process != null) {
+                            process.StandardInput.Write(io.Buffer);
+                            process.StandardInput.Flush();
+                        }
+                        break;
+                    case "abort_process":
+                        if (process != null) {
+                            // The kill cannot carry the job's exit code, so the exit message names it.
+                            pmi_arg.exit_message = string.Format("process aborted with exit code {0}", ((AbortProcessMessage)msg).exit_code);
+                            try {
+                                process.Kill();
+                            } catch (Exception e) {
+                                Console.WriteLine("Unable to kill the process: {0}", e.Message);
+                            }
+                        }
+                        break;
+                    case "pmi":
+                        // mpiexec's answer to a PMI request of the process (channel B)
+                        lock(session_mutex) {
+                            pmi_arg.pmi_session.SendMessage(msg);
+                        }
+                        break;
+                    case "active":
+                        lock(session_mutex) {
+                            pmi_arg.active_session.SendMessage(msg);
+                        }
+                        break;
+                    case "quit":
+                        lock(session_mutex) {
+                            session.SendMessage(new QuitMessage());
+                        }
+                        quit = true;
+                        break;
+                    default:
+                        Console.WriteLine("unexpected {0} message received", msg.MessageType);
+                        break;
+                    }
+                }
+            } catch (Exception e) {
+                Console.WriteLine("Session ended: {0}", e.Message);
+            }
+            if (map != null) {
+                map.UnmapDrives();
+            }
+            session.Close();
+        }
+
+        /// <summary>
+        /// Looks for exe in each directory of path (one directory or a ';' list, environment
+        /// variables expanded), then on this host's PATH; returns exe unchanged when not found.
+        /// </summary>
+        private static string SearchForExecutable(string path, string exe) {
+            string dirs = Environment.ExpandEnvironmentVariables(path == null ? "" : path) + ";" + Environment.GetEnvironmentVariable("PATH");
+            foreach (string dir in dirs.Split(';', Path.PathSeparator)) {
+                try {
+                    if (dir.Length > 0 && File.Exists(Path.Combine(dir, exe))) {
+                        return Path.GetFullPath(Path.Combine(dir, exe));
+                    }
+                    if (dir.Length > 0 && File.Exists(Path.Combine(dir, exe + ".exe"))) {
+                        return Path.GetFullPath(Path.Combine(dir, exe + ".exe"));
+                    }
+                } catch {}
+            }
+            return exe;
+        }
+    }
+}
