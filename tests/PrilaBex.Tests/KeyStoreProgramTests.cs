@@ -6,11 +6,71 @@ namespace PrilaBex.Tests
     public class KeyStoreProgramTests
     {
         [Fact]
-        public void MpiexecVersion()
+        public void InteractiveStoreInAFolderWithPassphrase()
         {
             using (UserHome home = new UserHome())
             {
+                // The masked prompts read a terminal: script gives the program one.
+                string answers = string.Format("yes\npw1\nsymmetric\n2\n{0}\n", home.Dir);
+                home.Run("/usr/bin/script", "-qec \"mono " + Path.Combine(UserHome.Bin, "create_credential_store.exe") + "\" /dev/null", answers, exe_path: true);
+                Assert.Contains("Credential store written to file", home.Output);
+                string store = Path.Combine(home.Dir, "CredentialStore.xml");
+                Assert.True(CredentialStore.RequiresPassword(store));
+                home.Run("/usr/bin/script", "-qec \"mono " + Path.Combine(UserHome.Bin, "manage_public_keys.exe") + " /export key.xml " + store + "\" /dev/null", "pw1\n", exe_path: true);
+                Assert.Contains("Public key written to file", home.Output);
+                Assert.True(File.Exists(Path.Combine(home.Dir, "key.xml")));
+            }
+        }
+
+        [Fact]
+        public void ResponseFileAndDefaultStores()
+        {
+            using (UserHome home = new UserHome())
+            {
+                File.WriteAllText(Path.Combine(home.Dir, "answers.txt"), "\nnone\n" + home.Dir + "\n");
+                home.Run("create_credential_store.exe", "answers.txt");
+                Assert.False(CredentialStore.RequiresPassword(Path.Combine(home.Dir, "CredentialStore.xml")));
+                home.Run("create_credential_store.exe", "-default");
+                Assert.Contains("Credential store written to the Windows Registry", home.Output);
+                File.WriteAllText(Path.Combine(home.Dir, "bad.txt"), "\nrot13\nregistry\n");
+                Assert.Contains("Invalid line = rot13", home.Run("create_credential_store.exe", "bad.txt"));
+                Assert.Contains("Usage:", home.Run("create_credential_store.exe", "/help"));
+            }
+        }
+
+        [Fact]
+        public void PublicKeyStoreCommands()
+        {
+            using (UserHome home = new UserHome())
+            {
+                home.Run("create_credential_store.exe", "-default");
+                home.Run("manage_public_keys.exe", "/export key.xml");
+                string hash = home.Run("manage_public_keys.exe", "/import key.xml").Trim().Split(' ')[3];
+                Assert.Equal(hash, home.Run("manage_public_keys.exe", "/list").Trim());
+                home.Run("manage_public_keys.exe", "/remove " + hash);
+                Assert.Contains("No public keys", home.Run("manage_public_keys.exe", "/list"));
+                home.Run("manage_public_keys.exe", "/import key.xml");
+                home.Run("manage_public_keys.exe", "/clear_all");
+                Assert.Contains("No public keys", home.Run("manage_public_keys.exe", "/list"));
+                home.Run("manage_public_keys.exe", "/auto_keys false");
+                Assert.Contains("false", File.ReadAllText(Directory.GetFiles(Path.Combine(home.Dir, "machine"), "values.xml", SearchOption.AllDirectories)[0]).ToLower());
+                Assert.Contains("Usage:", home.Run("manage_public_keys.exe", "/remove"));
+            }
+        }
+
+        [Fact]
+        public void MpiexecHelpVersionAndHostLists()
+        {
+            using (UserHome home = new UserHome())
+            {
+                Assert.Contains("Usage:", home.Run("mpiexec.exe", ""));
+                Assert.Contains("-localonly", home.Run("mpiexec.exe", "-help"));
+                Assert.Contains("-localonly", home.Run("mpiexec.exe", "-help2"));
                 Assert.Equal(Session.Version, home.Run("mpiexec.exe", "-version").Trim());
+                home.Run("mpiexec.exe", "-set_hosts x y:2");
+                Assert.Equal("x\ny:2", home.Run("mpiexec.exe", "-get_hosts").Trim().Replace("\r", ""));
+                home.Run("mpiexec.exe", "-set_myhosts a");
+                Assert.Equal("a", home.Run("mpiexec.exe", "-get_myhosts").Trim());
             }
         }
     }

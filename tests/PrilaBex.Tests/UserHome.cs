@@ -23,9 +23,12 @@ namespace PrilaBex.Tests
         public string Output;
         public int ExitCode;
 
-        public Process Start(string exe, string args)
+        /// <summary>
+        /// Starts exe of the output folder with mono, or with exe: true any other program.
+        /// </summary>
+        public Process Start(string exe, string args, bool exe_path = false)
         {
-            ProcessStartInfo si = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, exe) + "\" " + args);
+            ProcessStartInfo si = exe_path ? new ProcessStartInfo(exe, args) : new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, exe) + "\" " + args);
             si.UseShellExecute = false;
             si.RedirectStandardInput = true;
             si.RedirectStandardOutput = true;
@@ -41,9 +44,9 @@ namespace PrilaBex.Tests
         /// <summary>
         /// Runs exe to its end with input on stdin; Output holds stdout and stderr.
         /// </summary>
-        public string Run(string exe, string args, string input = "", int seconds = 60)
+        public string Run(string exe, string args, string input = "", int seconds = 60, bool exe_path = false)
         {
-            Process p = Start(exe, args);
+            Process p = Start(exe, args, exe_path);
             StringBuilder output = new StringBuilder();
             p.OutputDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
             p.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (output) output.AppendLine(e.Data); };
