@@ -51,7 +51,7 @@ namespace PrilaBex
             ProcessStartInfo si = new ProcessStartInfo();
             si.ErrorDialog = false;
             si.CreateNoWindow = true;
-            si.FileName = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + "\\PelritorPM.exe";
+            si.FileName = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "PelritorPM.exe");
             si.LoadUserProfile = true;
             si.RedirectStandardOutput = true;
             si.RedirectStandardInput = true;

@@ -1004,7 +1004,7 @@ namespace PrilaBex
                 if (start_error != null)
                 {
                     exit_info[mynode.iproc].message = string.Format("Unable to establish a secure connection to host '{0}' for rank {1} using user account '{2}'\nError: {3}\n",
-                        mynode.hostname, mynode.iproc, mynode.credential.Account, start_error);
+                        mynode.hostname, mynode.iproc, mynode.credential != null ? mynode.credential.Account : Environment.UserName, start_error);
                     exit_info[mynode.iproc].error = -1;
                     exit_info[mynode.iproc].running_or_error_event.Set();
                     if (mpiexec.global_options.use_output_queue)
