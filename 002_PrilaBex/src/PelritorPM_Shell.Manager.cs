@@ -156,14 +156,19 @@ namespace PrilaBex {
                         }
                         break;
                     case "pmi":
-                        // mpiexec's answer to a PMI request of the process (channel B)
-                        lock(session_mutex) {
-                            pmi_arg.pmi_session.SendMessage(msg);
-                        }
-                        break;
                     case "active":
-                        lock(session_mutex) {
-                            pmi_arg.active_session.SendMessage(msg);
+                        // mpiexec's answer to a PMI request of the process (channel B), or a work
+                        // request for its active side; a process gone from PMI ends not the session.
+                        try {
+                            lock(session_mutex) {
+                                if (msg.MessageType == "pmi") {
+                                    pmi_arg.pmi_session.SendMessage(msg);
+                                } else {
+                                    pmi_arg.active_session.SendMessage(msg);
+                                }
+                            }
+                        } catch (Exception e) {
+                            Console.WriteLine("Unable to forward the {0} message: {1}", msg.MessageType, e.Message);
                         }
                         break;
                     case "quit":
