@@ -789,7 +789,8 @@ namespace PrilaBex {
 		}
 
 		if (nodes != null && nodes.Count > 0) {
-		    int res = mpiexec.GetStoreAndCredential(nodes);
+		    // as for the job itself: a -localonly job needs the store's keys, no account
+		    int res = mpiexec.global_options.localonly ? mpiexec.GetStore(nodes) : mpiexec.GetStoreAndCredential(nodes);
 		    if (res != 0) {
 			throw (new Exception("Unable to get the user credentials to spawn new processes."));
 		    }

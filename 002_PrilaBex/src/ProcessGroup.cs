@@ -523,10 +523,13 @@ namespace PrilaBex
                                 }
 
                                 info = new PMI_Keyval[ncmds][];
-                                errors = new string[ncmds];
+                                // one error slot per spawnee rank, as the report below counts them
+                                int nspawnees = 0;
+                                foreach (int n in maxprocs)
+                                    nspawnees += n;
+                                errors = new string[nspawnees];
                                 for (i = 0; i < ncmds; i++)
                                 {
-                                    errors[i] = null;
                                     cmds[i] = (string)smpd_pmi.data[string.Format("cmd{0}", i)];
                                     // fill the argv
                                     argv[i] = SmpdPmi.ReadStrings((string)smpd_pmi.data[string.Format("argv{0}", i)]);
@@ -584,7 +587,11 @@ namespace PrilaBex
                                     }
                                 }
                                 if (failed)
+                                {
+                                    // the smpd result carries no text: the launcher prints it
+                                    mpiexec.Write(error_message.ToString());
                                     smpd_pmi.SendResultMessage(client, smpd_id, false);
+                                }
                                 else
                                     smpd_pmi.SendResultMessage(client, smpd_id, true);
                             }
