@@ -522,7 +522,7 @@ namespace PrilaBex {
 		        //First make sure a copy of depends.exe is in the users local data directory
 		        String app_dir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
 		        if (app_dir != null && app_dir != "") {
-			        app_dir += "\\PrilaBex";
+			        app_dir = Path.Combine(app_dir, "PrilaBex");
 			        if (Directory.Exists(app_dir)) {
 				        user_dir = app_dir;
 			        }
@@ -557,14 +557,15 @@ namespace PrilaBex {
 				        return(result);
 			        }
 		        }
-		        String depends1 = user_dir + "\\depends.exe";
-		        String depends2 = user_dir + "\\depends.dll";
+		        String depends1 = Path.Combine(user_dir, "depends" + Process.GetCurrentProcess().Id + ".exe");
+		        String depends2 = Path.Combine(user_dir, "depends" + Process.GetCurrentProcess().Id + ".dll");
                 byte[] depends_buf1 = Convert.FromBase64String(depends_exe_base64);
                 byte[] depends_buf2 = Convert.FromBase64String(depends_dll_base64);
-                // A named mutex serialises this across processes, since all runs for the same user
-                // write and delete the same two files.
+                // The file names carry the process id, since a named mutex does not reach across
+                // processes under Mono; the mutex serialises the threads of this process.
                 Mutex mutex = new Mutex(false, "PELRITOR_PM_DEPENDS_MUTEX");
                 mutex.WaitOne();
+                try {
                 StreamWriter writer = new StreamWriter(depends1);
                 BinaryWriter bwriter = new BinaryWriter(writer.BaseStream);
                 bwriter.Write(depends_buf1);
@@ -601,7 +602,7 @@ namespace PrilaBex {
                         Thread.Sleep(1);
                     }
                 }
-                mutex.ReleaseMutex();
+                } finally { mutex.ReleaseMutex(); }
 
 		        exe_dir = Path.GetDirectoryName(exe);
 
@@ -698,7 +699,7 @@ namespace PrilaBex {
             args = arg_string.ToString();
 			
             if (msg.path != null && msg.path != "") {
-                exe_path = msg.path + "\\" + msg.exe;
+                exe_path = Path.Combine(msg.path, msg.exe);
             } else {
                 exe_path = msg.exe;
             }
