@@ -789,7 +789,7 @@ private void tabControl_Selecting(object sender, System.Windows.Forms.TabControl
 
     // The web page and host list load lazily, once each, on the first visit to their tab.
     if (!web_tab_opened && e.TabPage == this.web_tabPage) {
-	webBrowser.Navigate(this.PrilaBexwebPage);
+	webBrowser.Navigate(PrilaBexwebPage);
 	web_tab_opened = true;
     }
     if (!cluster_tab_opened && e.TabPage == this.cluster_tabPage) {
@@ -901,7 +901,7 @@ private void create_credential_store_button_Click(object sender, System.EventArg
 	SecurityKeys keys = new SecurityKeys();
 	try {
 	if (protect_radioButton.Checked) {
-	    keys.Method = SecurityKeys.EncryptionMethod.USE_WINDOWS_PROTECT_API;
+	    keys.Method = SecurityKeys.EncryptionMethod.PROTECT_DATA;
 	    // Under Protect-API the password is optional. Symmetric always takes the text box value,
 	    // which may be empty if "no password" was selected.
 	    if (use_password_radioButton.Checked) {
@@ -909,11 +909,11 @@ private void create_credential_store_button_Click(object sender, System.EventArg
 	    }
 	}
 	if (symmetric_radioButton.Checked) {
-	    keys.Method = SecurityKeys.EncryptionMethod.USE_SYMMETRIC_KEY;
+	    keys.Method = SecurityKeys.EncryptionMethod.SYMMETRIC_KEY;
 	    keys.Password = new_password_textBox.Text;
 	}
 	if (no_encryption_radioButton.Checked) {
-	    keys.Method = SecurityKeys.EncryptionMethod.NO_ENCRYPTION;
+	    keys.Method = SecurityKeys.EncryptionMethod.NONE;
 	}
 	keys.CreateKeys();
 	} catch (Exception e2) {

@@ -575,10 +575,6 @@ namespace TalteTo
             }
         }
 
-        delegate void UpdateInfoDelegate(string host, HostInfo info);
-        delegate void UpdateVersionDelegate(string host, string version);
-        delegate string CredentialStoreAccountDelegate();
-
         private void UpdateInfo(string host, HostInfo info)
         {
             foreach (ListViewItem item in hosts_listView.Items)

@@ -287,10 +287,14 @@ namespace TalteTo
             }
         }
 
+        // The ConfigfileHelp dialog is not part of this version (the help is inline in its tab) and this
+        // handler is wired to no control, so both stay out of the build.
+#if HELP_DIALOGS
         private void configfile_help_button_Click(object sender, System.EventArgs e) {
             ConfigfileHelp help = new ConfigfileHelp();
             help.ShowDialog();
         }
+#endif
 
         private void use_history_checkBox_CheckedChanged(object sender, System.EventArgs e) {
             // The pattern matches the setting with optional spaces and quotes in any case, so the
@@ -385,25 +389,25 @@ namespace TalteTo
                 //Selected
                 e.Graphics.FillRectangle(Brushes.CornflowerBlue, e.Bounds);
             } else {
-                // Row colour follows the verification state: green OK, yellow-olive Warn, red
-                // Fail, grey Waiting, and default for None.
+                // Row colour follows the verification state: green GOOD, yellow-olive OK, red
+                // BAD, grey VERIFICATION_PENDING, and default for INDETERMINATE.
                 if (verified_node != null) {
                     switch (verified_node.state) {
-                        case VerifiedNode.VerificationState.OK:
+                        case VerifiedNode.VerificationState.GOOD:
                             SolidBrush ok_brush = new SolidBrush(Color.FromArgb(200, 255, 200));
                             e.Graphics.FillRectangle(ok_brush, e.Bounds);
                             break;
-                        case VerifiedNode.VerificationState.Warn:
+                        case VerifiedNode.VerificationState.OK:
                             SolidBrush warn_brush = new SolidBrush(Color.FromArgb(204, 204, 51));
                             e.Graphics.FillRectangle(warn_brush, e.Bounds); 
                             break;
-                        case VerifiedNode.VerificationState.Fail:
+                        case VerifiedNode.VerificationState.BAD:
                             e.Graphics.FillRectangle(Brushes.Red, e.Bounds);
                             break;
-                        case VerifiedNode.VerificationState.None:
+                        case VerifiedNode.VerificationState.INDETERMINATE:
                             e.DrawBackground();
                             break;
-                        case VerifiedNode.VerificationState.Waiting:
+                        case VerifiedNode.VerificationState.VERIFICATION_PENDING:
                             e.Graphics.FillRectangle(Brushes.LightGray, e.Bounds);
                             break;
                     }
@@ -457,11 +461,11 @@ namespace TalteTo
             VerifiedNode verified_node = (VerifiedNode)verified_hosts_listBox.Items[index];
             verified_node.message = message;
             if (message.bad_exe_path != "" || message.missing_dlls != "") {
-                verified_node.state = VerifiedNode.VerificationState.Fail;
+                verified_node.state = VerifiedNode.VerificationState.BAD;
             } else if (message.bad_wdir != "" || message.missing_delayed_dlls != "") {
-                verified_node.state = VerifiedNode.VerificationState.Warn;
-            } else {
                 verified_node.state = VerifiedNode.VerificationState.OK;
+            } else {
+                verified_node.state = VerifiedNode.VerificationState.GOOD;
             }
             verified_hosts_listBox.Invalidate();
         }
@@ -483,7 +487,7 @@ namespace TalteTo
         private void UpdateVerifyListboxItemError(int index, string error_msg) {
             VerifiedNode verified_node = (VerifiedNode)verified_hosts_listBox.Items[index];
             verified_node.error_msg = error_msg;
-            verified_node.state = VerifiedNode.VerificationState.Fail;
+            verified_node.state = VerifiedNode.VerificationState.BAD;
             verified_hosts_listBox.Invalidate();
         }
 
@@ -506,8 +510,8 @@ namespace TalteTo
             try {
                 node = (LaunchNode)o;
                 // Marks the row grey before connecting, so a host that stalls in the connect or
-                // launch_info exchange stays visibly Waiting rather than blank.
-                Invoke(verified_state_delegate, new Object[] { node.iproc, VerifiedNode.VerificationState.Waiting });
+                // launch_info exchange stays visibly pending rather than blank.
+                Invoke(verified_state_delegate, new Object[] { node.iproc, VerifiedNode.VerificationState.VERIFICATION_PENDING });
                 ClientSession session;
                 // A connect failure is reported and the thread returns here, so no quit message is
                 // sent on a session that was never made.
@@ -681,10 +685,14 @@ namespace TalteTo
             }
         }
 
+        // The StagingHelp dialog is not part of this version (the help is inline in its tab) and this
+        // handler is wired to no control, so both stay out of the build.
+#if HELP_DIALOGS
         private void staging_help_button_Click(object sender, System.EventArgs e) {
             StagingHelp help = new StagingHelp();
             help.ShowDialog();
         }
+#endif
 
         private void options_tabControl_SelectedIndexChanged(object sender, System.EventArgs e) {
 

@@ -1672,7 +1672,11 @@ namespace TalteTo
             // 
             // host_imageList
             // 
-            this.host_imageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("host_imageList.ImageStream")));
+            this.host_imageList.Images.Add((System.Drawing.Image)(resources.GetObject("computer.gif")));
+            this.host_imageList.Images.Add((System.Drawing.Image)(resources.GetObject("computer_nodeino.gif")));
+            this.host_imageList.Images.Add((System.Drawing.Image)(resources.GetObject("computer_pelritor.gif")));
+            this.host_imageList.Images.Add((System.Drawing.Image)(resources.GetObject("computer_query.gif")));
+            this.host_imageList.Images.Add((System.Drawing.Image)(resources.GetObject("computer_olddeino.gif")));
             this.host_imageList.TransparentColor = System.Drawing.Color.Transparent;
             this.host_imageList.Images.SetKeyName(0, "computer.gif");
             this.host_imageList.Images.SetKeyName(1, "computer_nodeino.gif");
@@ -1682,7 +1686,11 @@ namespace TalteTo
             // 
             // host_small_imageList
             // 
-            this.host_small_imageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("host_small_imageList.ImageStream")));
+            this.host_small_imageList.Images.Add((System.Drawing.Image)(resources.GetObject("computer.small.gif")));
+            this.host_small_imageList.Images.Add((System.Drawing.Image)(resources.GetObject("computer_nodeino.small.gif")));
+            this.host_small_imageList.Images.Add((System.Drawing.Image)(resources.GetObject("computer_pelritor.small.gif")));
+            this.host_small_imageList.Images.Add((System.Drawing.Image)(resources.GetObject("computer_query.small.gif")));
+            this.host_small_imageList.Images.Add((System.Drawing.Image)(resources.GetObject("computer_olddeino.small.gif")));
             this.host_small_imageList.TransparentColor = System.Drawing.Color.Transparent;
             this.host_small_imageList.Images.SetKeyName(0, "computer.small.gif");
             this.host_small_imageList.Images.SetKeyName(1, "computer_nodeino.small.gif");

@@ -253,25 +253,19 @@ namespace TalteTo {
 		#region Delegates
 
 		/// <summary>
-		/// Each delegate type below matches the data one update carries: account strings, mpiexec
-		/// event data, a version string, a verify message or error, or a bool state.
+		/// Each field below holds one update that other threads invoke on the form; the delegate
+		/// types are declared in TalteTo.5.cs.
 		/// </summary>
-		delegate void CredentialStoreAccountDelegate (string username, string password);
 		CredentialStoreAccountDelegate get_credential_storeAccount_delegate;
 
-		delegate void UpdateInfoDelegate(Mpiexec.MpiexecEventArgs e);
 		UpdateInfoDelegate info_delegate;
 
-		delegate void UpdateVersionDelegate (string version);
 		UpdateVersionDelegate version_delegate;
 
-		delegate void UpdateVerifiedMessageDelegate (string message);
 		UpdateVerifiedMessageDelegate verified_delegate;
 
-		delegate void UpdateVerifiedErrorDelegate (string message);
 		UpdateVerifiedErrorDelegate verified_error_delegate;
 
-		delegate void UpdateVerifiedStateDelegate (bool state);
 		UpdateVerifiedStateDelegate verified_state_delegate;
 
 		#endregion
