@@ -61,8 +61,13 @@ namespace PrilaBex.Tests
 
         static object Member(object o, string name)
         {
-            FieldInfo f = o.GetType().GetField(name, Any);
-            return f != null ? f.GetValue(o) : o.GetType().GetProperty(name, Any).GetValue(o, null);
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, Any | BindingFlags.DeclaredOnly);
+                if (f != null)
+                    return f.GetValue(o);
+            }
+            return o.GetType().GetProperty(name, Any).GetValue(o, null);
         }
 
         /// <summary>A property of one of the form's fields ("app_comboBox", "Text").</summary>
@@ -135,7 +140,7 @@ namespace PrilaBex.Tests
             dialog.Invoke(new MethodInvoker(delegate
             {
                 ((Control)Member(owner, "fileNameComboBox")).Text = filename;
-                owner.GetType().GetMethod("OnClickOpenSaveButton", Any).Invoke(owner, new object[] { null, EventArgs.Empty });
+                typeof(System.Windows.Forms.FileDialog).GetMethod("OnClickOpenSaveButton", Any).Invoke(owner, new object[] { null, EventArgs.Empty });
             }));
         }
 

@@ -185,6 +185,8 @@ namespace PrilaBex.Tests
             using (UserHome home = WithStore())
             using (Gui gui = Gui.Start(home))
             {
+                gui.Set("tabControl", "SelectedIndex", 2);
+                gui.Call("clear_hosts_button_Click");
                 gui.Set("one_host_textBox", "Text", "nosuchhost.invalid");
                 gui.Call("one_host_button_Click");
                 gui.Set("credential_comboBox", "Text", "nobody");
@@ -220,6 +222,8 @@ namespace PrilaBex.Tests
             using (UserHome home = new UserHome())
             using (Gui gui = Gui.Start(home))
             {
+                gui.Set("tabControl", "SelectedIndex", 2);
+                gui.Call("clear_hosts_button_Click");
                 foreach (string host in new string[] { "hosta", "hostb", "hostc" })
                 {
                     gui.Set("one_host_textBox", "Text", host);
@@ -265,6 +269,8 @@ namespace PrilaBex.Tests
             using (UserHome home = new UserHome())
             using (Gui gui = Gui.Start(home))
             {
+                gui.Set("tabControl", "SelectedIndex", 2);
+                gui.Call("clear_hosts_button_Click");
                 foreach (string host in new string[] { "hostb", "hostc", "hosta" })
                 {
                     gui.Set("one_host_textBox", "Text", host);
