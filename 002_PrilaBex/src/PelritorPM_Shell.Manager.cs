@@ -37,18 +37,22 @@ namespace PrilaBex {
         /// key comes as one line of Base64 of UTF-16 XML from the read handle (as on stdin) and
         /// the port goes back as one line on the write handle. The port is the first line of
         /// output; everything after it goes to the log file when RedirectOutput is set.
+        /// Otherwise (the service, or /start) sessions are accepted on Session.DefaultPort.
         /// </summary>
         public void OnStart(string[] args) {
+            SecurityKeys keys = null;
             if (IsManager) {
                 string public_key = args[0];
                 TextWriter port_writer = Console.Out;
                 if (args.Length > 1) {
-                    StreamReader reader = new StreamReader(new AnonymousPipeClientStream(PipeDirection.In, args[0]));
+                    // A rooted path names the pipe as the service passes it on Unix (see StartManager),
+                    // opened unbuffered (1): Mono's buffered FileStream waits to fill its buffer.
+                    StreamReader reader = new StreamReader(Path.IsPathRooted(args[0]) ? (Stream)new FileStream(args[0], FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1) : new AnonymousPipeClientStream(PipeDirection.In, args[0]));
                     public_key = System.Text.Encoding.Unicode.GetString(Convert.FromBase64String(reader.ReadLine().Trim()));
                     reader.Close();
-                    port_writer = new StreamWriter(new AnonymousPipeClientStream(PipeDirection.Out, args[1]));
+                    port_writer = new StreamWriter(Path.IsPathRooted(args[1]) ? (Stream)File.OpenWrite(args[1]) : new AnonymousPipeClientStream(PipeDirection.Out, args[1]));
                 }
-                SecurityKeys keys = SecurityKeys.Create(public_key);
+                keys = SecurityKeys.Create(public_key);
                 listener = new TcpListener(IPAddress.Any, 0);
                 listener.Start();
                 port_writer.WriteLine(((IPEndPoint)listener.LocalEndpoint).Port);
@@ -56,17 +60,20 @@ namespace PrilaBex {
                 if (args.Length > 1) {
                     port_writer.Close();
                 }
-                if (RedirectOutput) {
-                    string log_dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PrilaBex");
-                    Directory.CreateDirectory(log_dir);
-                    StreamWriter log = new StreamWriter(Path.Combine(log_dir, string.Format("PelritorPM.{0}.log", Process.GetCurrentProcess().Id)));
-                    log.AutoFlush = true;
-                    Console.SetOut(TextWriter.Synchronized(log));
-                    Console.SetError(Console.Out);
-                }
-                ParameterizedThreadStart manager_start = new ParameterizedThreadStart(manager_thread_fn);
-                new Thread(manager_start).Start(keys);
+            } else {
+                listener = new TcpListener(IPAddress.Any, Session.DefaultPort);
+                listener.Start();
             }
+            if (RedirectOutput) {
+                string log_dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PrilaBex");
+                Directory.CreateDirectory(log_dir);
+                StreamWriter log = new StreamWriter(Path.Combine(log_dir, string.Format("PelritorPM.{0}.log", Process.GetCurrentProcess().Id)));
+                log.AutoFlush = true;
+                Console.SetOut(TextWriter.Synchronized(log));
+                Console.SetError(Console.Out);
+            }
+            ParameterizedThreadStart manager_start = IsManager ? new ParameterizedThreadStart(manager_thread_fn) : new ParameterizedThreadStart(service_thread_fn);
+            new Thread(manager_start).Start(keys);
         }
 
         public void OnStop() {
@@ -93,6 +100,100 @@ namespace PrilaBex {
                 Console.WriteLine("Manager session failed: {0}", e.Message);
             }
             stop_event.Set();
+        }
+
+        /// <summary>
+        /// The service's accept loop, until OnStop stops the listener.
+        /// </summary>
+        private static void service_thread_fn(Object unused) {
+            try {
+                while (true) {
+                    TcpClient client = listener.AcceptTcpClient();
+                    new Thread(new ParameterizedThreadStart(service_session_fn)).Start(client);
+                }
+            } catch (Exception e) {
+                Console.WriteLine("Service stopped: {0}", e.Message);
+            }
+        }
+
+        /// <summary>
+        /// The service's side of a session (form A): its version in a plain frame to everyone
+        /// (a version probe closes here), the client's key checked against the public-key store,
+        /// then the account; the reply is the port of a manager started for that account, to
+        /// reconnect to on this host, or a failed ResultMessage.
+        /// </summary>
+        private static void service_session_fn(Object client) {
+            ServerSession session = new ServerSession((TcpClient)client, true);
+            try {
+                Console.WriteLine("session from {0}", ((TcpClient)client).Client.RemoteEndPoint);
+                session.SendMessage(Session.LocalVersion());
+                session.secure = SecureMessageStream.FromPublicKey(session.stream);
+                if (session.secure != null) {
+                    ImpersonationMessage account = (ImpersonationMessage)session.NextMessage();
+                    Message reply;
+                    try {
+                        reply = new ReconnectRequestMessage(Dns.GetHostName(), StartManager(account, session.secure.PublicKey.PublicKey));
+                    } catch (Exception e) {
+                        ResultMessage result = new ResultMessage();
+                        result.success = false;
+                        result.message = e.Message;
+                        reply = result;
+                    }
+                    session.SendMessage(reply);
+                } else {
+                    Console.WriteLine("public key rejected");
+                }
+            } catch (Exception e) {
+                Console.WriteLine("Session ended: {0}", e.Message);
+            }
+            session.Close();
+        }
+
+        /// <summary>
+        /// Starts `PelritorPM.exe /public_key <read_handle> <write_handle>` as the account (Windows
+        /// honours UserName/Password; Mono ignores them and runs it as the service's user), writes
+        /// public_key to it through the first pipe and returns the port it writes to the second.
+        /// </summary>
+        private static int StartManager(ImpersonationMessage account, string public_key) {
+            using (AnonymousPipeServerStream key_pipe = new AnonymousPipeServerStream(PipeDirection.Out, HandleInheritability.Inheritable))
+            using (AnonymousPipeServerStream port_pipe = new AnonymousPipeServerStream(PipeDirection.In, HandleInheritability.Inheritable)) {
+                string read_handle = key_pipe.GetClientHandleAsString();
+                string write_handle = port_pipe.GetClientHandleAsString();
+                if (Environment.OSVersion.Platform == PlatformID.Unix) {
+                    // Mono's Process.Start closes every fd >= 3 in the child, so inherited handles
+                    // never arrive there; /proc/<this pid>/fd/<n> opens the same pipe from the
+                    // child (same user), so the handles are passed as those paths.
+                    read_handle = string.Format("/proc/{0}/fd/{1}", Process.GetCurrentProcess().Id, read_handle);
+                    write_handle = string.Format("/proc/{0}/fd/{1}", Process.GetCurrentProcess().Id, write_handle);
+                }
+                Process manager = new Process();
+                manager.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(typeof(PelritorPM_Shell).Assembly.Location), "PelritorPM.exe");
+                manager.StartInfo.Arguments = string.Format("/public_key {0} {1}", read_handle, write_handle);
+                manager.StartInfo.UseShellExecute = false;
+                manager.StartInfo.LoadUserProfile = true;
+                if (account.impersonation_type == Session.ImpersonationType.Password) {
+                    string[] domain_user = account.account.Split('\\');
+                    manager.StartInfo.Domain = domain_user.Length > 1 ? domain_user[0] : null;
+                    manager.StartInfo.UserName = domain_user[domain_user.Length - 1];
+                    manager.StartInfo.Password = new System.Security.SecureString();
+                    foreach (char c in account.password) {
+                        manager.StartInfo.Password.AppendChar(c);
+                    }
+                }
+                // The pipe ends stay open here until the port is read (the child opens them by
+                // name on Unix), so a manager that ends first must end the read.
+                manager.EnableRaisingEvents = true;
+                manager.Exited += delegate { port_pipe.DisposeLocalCopyOfClientHandle(); };
+                manager.Start();
+                StreamWriter key_writer = new StreamWriter(key_pipe);
+                key_writer.WriteLine(Convert.ToBase64String(System.Text.Encoding.Unicode.GetBytes(public_key)));
+                key_writer.Flush();
+                string port = new StreamReader(port_pipe).ReadLine();
+                if (port == null) {
+                    throw new Exception("The process manager ended without giving its port");
+                }
+                return int.Parse(port);
+            }
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Diagnostics;
 using System.ServiceProcess;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
@@ -16,6 +18,13 @@ namespace PelritorPM
         /// console and manager paths all drive the same object.
         /// </summary>
         public static PelritorPM_Shell dash = new PelritorPM_Shell();
+        /// <summary>
+        /// /start writes its process id and start time here for /stop, which runs in a process
+        /// of its own (a named event would not reach another process under Mono; a process id
+        /// does, here and on Windows).
+        /// </summary>
+        private static string pid_file = Path.Combine(Path.Combine(Environment.GetFolderPath(
+            Environment.SpecialFolder.LocalApplicationData), "PrilaBex"), "PelritorPM.pid");
         private System.ComponentModel.IContainer components = null;
 
         [DllImportAttribute("kernel32.dll")]
@@ -67,6 +76,8 @@ namespace PelritorPM
             PelritorPM_Shell.RedirectOutput = false;
             PelritorPM_Shell.DebugMode = true;
             dash.OnStart(args);
+            Directory.CreateDirectory(Path.GetDirectoryName(pid_file));
+            File.WriteAllText(pid_file, string.Format("{0} {1}", Process.GetCurrentProcess().Id, Process.GetCurrentProcess().StartTime.Ticks));
             dash.WaitForStop();
         }
 
@@ -78,9 +89,18 @@ namespace PelritorPM
 
         public void OnDebugStop()
         {
-            // /stop runs in its own process, so this stops that process's own static shell.
+            // /stop runs in its own process, so it ends the /start instance named by pid_file, if
+            // that process started then, not later with a stale id (Mono reads start times to
+            // within a fraction of a second).
             PelritorPM_Shell.RedirectOutput = false;
-            dash.OnStop();
+            string[] id_time = File.ReadAllText(pid_file).Split(' ');
+            Process instance = Process.GetProcessById(int.Parse(id_time[0]));
+            if (Math.Abs(instance.StartTime.Ticks - long.Parse(id_time[1])) < TimeSpan.TicksPerSecond)
+            {
+                instance.Kill();
+                instance.WaitForExit();
+            }
+            File.Delete(pid_file);
         }
 
         // When the service is stopped
