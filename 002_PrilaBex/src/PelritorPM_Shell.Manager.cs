@@ -109,7 +109,10 @@ namespace PrilaBex {
             try {
                 while (true) {
                     TcpClient client = listener.AcceptTcpClient();
-                    new Thread(new ParameterizedThreadStart(service_session_fn)).Start(client);
+                    // a client that never answers must not keep a stopped service alive
+                    Thread session_thread = new Thread(new ParameterizedThreadStart(service_session_fn));
+                    session_thread.IsBackground = true;
+                    session_thread.Start(client);
                 }
             } catch (Exception e) {
                 Console.WriteLine("Service stopped: {0}", e.Message);
