@@ -26,8 +26,15 @@ namespace PrilaBex.Tests
 
         static string Mpiexec { get { return Path.Combine(UserHome.Bin, "mpiexec.exe"); } }
 
+        /// <summary>The run-job tests start PelritorPM.exe beside TalteTo.exe.</summary>
+        static void NeedsManager()
+        {
+            Assert.True(File.Exists(Path.Combine(UserHome.Bin, "PelritorPM.exe")), "PelritorPM.exe is not in bin/");
+        }
+
         static Gui Job(UserHome home, string app, int n)
         {
+            NeedsManager();
             Gui gui = Gui.Start(home);
             gui.Set("app_comboBox", "Text", app);
             gui.Set("numericUpDown", "Value", (decimal)n);
@@ -125,8 +132,11 @@ namespace PrilaBex.Tests
         public void SaveJobAndLoadJob()
         {
             using (UserHome home = new UserHome())
-            using (Gui gui = Job(home, "cpi.exe 100", 4))
+            using (Gui gui = Gui.Start(home))
             {
+                gui.Set("app_comboBox", "Text", "cpi.exe 100");
+                gui.Set("numericUpDown", "Value", 4m);
+                gui.Set("localonly_checkBox", "Checked", true);
                 string file = Path.Combine(home.Dir, "job.txt");
                 gui.ClickAsync("save_job_button_Click");
                 gui.FileDialog(file);
@@ -148,6 +158,7 @@ namespace PrilaBex.Tests
             using (UserHome home = WithStore())
             {
                 string file = Path.Combine(home.Dir, "job.txt");
+                NeedsManager();
                 File.WriteAllText(file, "exe " + Mpiexec + " -version\nn 1\nlocalonly yes\n");
                 using (Gui gui = Gui.Start(home, file, "/execute"))
                     gui.WaitFor("output_richTextBox", "Text", Session.Version, 60);
