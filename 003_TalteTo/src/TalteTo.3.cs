@@ -53,6 +53,8 @@ private void execute_button_Click(object sender, System.EventArgs e) {
     else if(use_staging_checkBox.Checked) {
 	stager_mpiexec = new Mpiexec();
 	stager_mpiexec.global_options.use_output_queue = true;
+	// The stagers of a localonly job start through local managers, as the job's ranks do.
+	stager_mpiexec.global_options.localonly = mpiexec.global_options.localonly;
 	if(!GenerateStagingNodes(ref staging_node_array, stager_mpiexec, node_array)) {
 	    stager_mpiexec = null;
 	    EnableExecute();
