@@ -15,13 +15,16 @@ namespace PrilaBex.Tests
     /// </summary>
     public class Gui : MarshalByRefObject, IDisposable
     {
-        public static Gui Start(UserHome home, params string[] args)
+        public static Gui Start(UserHome home, params string[] args) { return Start(home, false, args); }
+
+        /// <summary>first: the user's first start (no settings yet).</summary>
+        public static Gui Start(UserHome home, bool first, params string[] args)
         {
             AppDomainSetup setup = new AppDomainSetup();
             setup.ApplicationBase = UserHome.Bin;
             AppDomain domain = AppDomain.CreateDomain("TalteTo-" + Guid.NewGuid().ToString("N"), null, setup);
             Gui gui = (Gui)domain.CreateInstanceFromAndUnwrap(typeof(Gui).Assembly.Location, typeof(Gui).FullName);
-            gui.Run(UserHome.Bin, home.Dir, args);
+            gui.Run(UserHome.Bin, home.Dir, first, args);
             return gui;
         }
 
@@ -31,12 +34,13 @@ namespace PrilaBex.Tests
 
         public override object InitializeLifetimeService() { return null; }
 
-        public void Run(string bin, string home, string[] args)
+        public void Run(string bin, string home, bool first, string[] args)
         {
             typeof(Registry).Assembly.GetType("Microsoft.Win32.KeyHandler").GetField("user_store", Any)
                 .SetValue(null, Path.Combine(home, ".mono", "registry"));
             // A user who has run it before: no first-start dialog.
-            Registry.CurrentUser.CreateSubKey(@"Software\Pelritor\PrilaBex").Close();
+            if (!first)
+                Registry.CurrentUser.CreateSubKey(@"Software\Pelritor\PrilaBex").Close();
             ui = new Thread(delegate() { AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(bin, "TalteTo.exe"), args); });
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
@@ -98,10 +102,10 @@ namespace PrilaBex.Tests
         }
 
         /// <summary>A click whose handler opens a dialog: it returns at once.</summary>
-        public void ClickAsync(string handler)
+        public void ClickAsync(string handler, params object[] args)
         {
             MethodInfo m = form.GetType().GetMethod(handler, Any);
-            form.BeginInvoke(new MethodInvoker(delegate { m.Invoke(form, new object[] { null, EventArgs.Empty }); }));
+            form.BeginInvoke(new MethodInvoker(delegate { m.Invoke(form, args.Length > 0 ? args : new object[] { null, EventArgs.Empty }); }));
         }
 
         public void WaitFor(string field, string property, string text, int seconds)
@@ -119,6 +123,26 @@ namespace PrilaBex.Tests
                 return found != null;
             }, seconds, type);
             return found;
+        }
+
+        /// <summary>A property of a field of the dialog of this type the form shows (waits for it).</summary>
+        public object DialogGet(string type, string field, string property)
+        {
+            Form dialog = Dialog(type, 10);
+            return dialog.Invoke(new Func<object>(delegate { return Member(field == "this" ? dialog : Member(dialog, field), property); }));
+        }
+
+        public void DialogSet(string type, string field, string property, object value)
+        {
+            Form dialog = Dialog(type, 10);
+            dialog.Invoke(new MethodInvoker(delegate { object o = Member(dialog, field); o.GetType().GetProperty(property).SetValue(o, value, null); }));
+        }
+
+        /// <summary>Ends the dialog of this type as its button with that result does.</summary>
+        public void DialogClose(string type, DialogResult result)
+        {
+            Form dialog = Dialog(type, 10);
+            dialog.Invoke(new MethodInvoker(delegate { dialog.DialogResult = result; }));
         }
 
         /// <summary>Closes the message box the form shows and returns its text.</summary>
