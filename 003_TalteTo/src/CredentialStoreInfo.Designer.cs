@@ -116,7 +116,7 @@ namespace TalteTo
             this.MinimizeBox = false;
             this.Name = "CredentialStoreInfo";
             this.ShowInTaskbar = false;
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Confirm the new Credential Store";
             this.ResumeLayout( false );
             this.PerformLayout();

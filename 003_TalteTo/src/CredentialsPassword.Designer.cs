@@ -71,7 +71,7 @@ namespace TalteTo
             this.MinimizeBox = false;
             this.Name = "CredentialsPassword";
             this.ShowInTaskbar = false;
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Credential Store Login";
             this.ResumeLayout( false );
             this.PerformLayout();

@@ -98,7 +98,7 @@ namespace TalteTo
             this.MinimizeBox = false;
             this.Name = "SelectLocation";
             this.ShowInTaskbar = false;
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Select the Credential Store";
             this.ResumeLayout( false );
             this.PerformLayout();

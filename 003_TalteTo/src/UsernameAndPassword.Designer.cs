@@ -101,7 +101,7 @@ namespace TalteTo
             this.MinimizeBox = false;
             this.Name = "UsernameAndPassword";
             this.ShowInTaskbar = false;
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Account and Password";
             this.ResumeLayout( false );
             this.PerformLayout();
