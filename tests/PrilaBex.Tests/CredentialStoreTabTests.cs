@@ -10,6 +10,7 @@ namespace PrilaBex.Tests
     /// (under Xvfb). Stores made out of process use no ProtectData (its user key lives in the
     /// HOME of the process that made it) and no folder (its path is joined with '\').
     /// </summary>
+    [Collection("GUI")]
     public class CredentialStoreTabTests
     {
         /// <summary>A registry store made by create_credential_store.exe from a response file.</summary>

@@ -8,6 +8,8 @@ namespace PrilaBex.Tests
     /// The jobs of TalteTo's tabs, through the form's own code (under Xvfb). The run-job tests need
     /// PelritorPM.exe in bin/.
     /// </summary>
+    // One window at a time: Mono's WinForms shares state between the AppDomains of a process.
+    [Collection("GUI")]
     public class GuiTests
     {
         static UserHome WithStore()
