@@ -97,6 +97,18 @@ namespace PrilaBex.Tests
         }
 
         [Fact]
+        public void ValidateThroughTheService()
+        {
+            using (UserHome home = Home())
+                WithManager(home, () =>
+                {
+                    string output = home.Run("mpiexec.exe", "-validate -n 2 -host localhost -pwdfile pwd.txt /bin/hostname", seconds: 30);
+                    Assert.Equal(2, output.Split(new string[] { "Command line: /bin/hostname" }, StringSplitOptions.None).Length - 1);
+                    Assert.Equal(0, home.ExitCode);
+                });
+        }
+
+        [Fact]
         public void UserAccountOfTheStore()
         {
             using (UserHome home = Home(true))
