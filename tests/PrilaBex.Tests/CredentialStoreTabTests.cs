@@ -79,7 +79,7 @@ namespace PrilaBex.Tests
                 string folder = Path.Combine(home.Dir, "stores");
                 Assert.Equal(folder + "\\CredentialStore.xml | symmetric key derived from the password | Password protected",
                     Create(gui, "hard_drive_radioButton", "symmetric_radioButton", "pw2", folder));
-                Assert.True(File.Exists((string)gui.Get("store", "FileName")));
+                Assert.True(File.Exists(Path.Combine(folder, "CredentialStore.xml")));
                 Assert.Equal(gui.Get("store", "Keys.Hash"), gui.Get("pubkey_hash_textBox", "Text"));
 
                 Assert.Equal("Registry - this will override an existing store | No encryption | No password",

@@ -1,6 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -10,22 +14,35 @@ namespace PrilaBex.Tests
 {
     /// <summary>
     /// TalteTo as a user starts it (TalteTo.exe's own Main from bin/, which also makes bin/ the
-    /// folder StartLocalPM and Jumpshot look in), in an AppDomain of its own whose HKCU is the Mono
-    /// registry of a private HOME. The test drives the form's controls and handlers on its thread.
+    /// folder StartLocalPM and Jumpshot look in), in a process of its own (GuiHost.exe) with the
+    /// private HOME, and there in an AppDomain whose base is bin/. The test drives the form's
+    /// controls and handlers through this object, over remoting, on the form's thread.
     /// </summary>
     public class Gui : MarshalByRefObject, IDisposable
     {
         public static Gui Start(UserHome home, params string[] args) { return Start(home, false, args); }
 
+        static bool client_channel;
+
         /// <summary>first: the user's first start (no settings yet).</summary>
         public static Gui Start(UserHome home, bool first, params string[] args)
         {
-            AppDomainSetup setup = new AppDomainSetup();
-            setup.ApplicationBase = UserHome.Bin;
-            AppDomain domain = AppDomain.CreateDomain("TalteTo-" + Guid.NewGuid().ToString("N"), null, setup);
-            Gui gui = (Gui)domain.CreateInstanceFromAndUnwrap(typeof(Gui).Assembly.Location, typeof(Gui).FullName);
-            gui.Run(UserHome.Bin, home.Dir, first, args);
-            return gui;
+            if (!client_channel)
+                ChannelServices.RegisterChannel(new IpcClientChannel(), false);
+            client_channel = true;
+            string host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "GuiHost", "bin", "GuiHost.exe");
+            StringBuilder command = new StringBuilder();
+            foreach (string arg in new string[] { host, UserHome.Bin, first ? "first" : "again" })
+                command.Append("\"" + arg + "\" ");
+            foreach (string arg in args)
+                command.Append("\"" + arg + "\" ");
+            Process p = home.Start("mono", command.ToString(), true);
+            string url = p.StandardOutput.ReadLine();
+            if (url == null)
+                throw new Exception("GuiHost.exe ended: " + p.StandardError.ReadToEnd());
+            ThreadPool.QueueUserWorkItem(delegate { p.StandardOutput.ReadToEnd(); });
+            ThreadPool.QueueUserWorkItem(delegate { p.StandardError.ReadToEnd(); });
+            return (Gui)Activator.GetObject(typeof(Gui), url);
         }
 
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
@@ -34,10 +51,9 @@ namespace PrilaBex.Tests
 
         public override object InitializeLifetimeService() { return null; }
 
-        public void Run(string bin, string home, bool first, string[] args)
+        /// <summary>In GuiHost.exe: starts the window and returns this object's address.</summary>
+        public string Run(string bin, bool first, string[] args)
         {
-            typeof(Registry).Assembly.GetType("Microsoft.Win32.KeyHandler").GetField("user_store", Any)
-                .SetValue(null, Path.Combine(home, ".mono", "registry"));
             // A user who has run it before: no first-start dialog.
             if (!first)
                 Registry.CurrentUser.CreateSubKey(@"Software\Pelritor\PrilaBex").Close();
@@ -48,7 +64,13 @@ namespace PrilaBex.Tests
             Wait(delegate { return Application.OpenForms.Count > 0 && Application.OpenForms[0].IsHandleCreated; }, 30, "the window");
             form = Application.OpenForms[0];
             form.Invoke(new MethodInvoker(delegate { }));
+            string name = "talteto-" + Guid.NewGuid().ToString("N");
+            ChannelServices.RegisterChannel(new IpcChannel(name), false);
+            RemotingServices.Marshal(this, "gui");
+            return "ipc://" + name + "/gui";
         }
+
+        public void WaitClosed() { ui.Join(); }
 
         static void Wait(Func<bool> done, int seconds, string what)
         {
@@ -180,9 +202,14 @@ namespace PrilaBex.Tests
             });
         }
 
+        public string HostColumn(int index, int column)
+        {
+            return (string)OnUi(delegate { return ((ListView)Member(form, "hosts_listView")).Items[index].SubItems[column].Text; });
+        }
+
         public void SelectHosts(params int[] indexes)
         {
-            OnUi(delegate { ListView v = (ListView)Member(form, "hosts_listView"); foreach (int i in indexes) v.Items[i].Selected = true; return null; });
+            OnUi(delegate { ListView v = (ListView)Member(form, "hosts_listView"); v.SelectedIndices.Clear(); foreach (int i in indexes) v.Items[i].Selected = true; return null; });
         }
 
         public void SetHostImage(int index, int image)
@@ -224,7 +251,7 @@ namespace PrilaBex.Tests
         }
 
         /// <summary>Closes the window the user's way (its settings are saved), without the
-        /// Environment.Exit of its FormClosed handler, which would end the test run.</summary>
+        /// Environment.Exit of its FormClosed handler, which would end GuiHost before it replies.</summary>
         public void Close()
         {
             if (form == null)

@@ -8,7 +8,7 @@ namespace PrilaBex.Tests
     /// The jobs of TalteTo's tabs, through the form's own code (under Xvfb). The run-job tests need
     /// PelritorPM.exe in bin/.
     /// </summary>
-    // One window at a time: Mono's WinForms shares state between the AppDomains of a process.
+    // One window at a time, so that a job's timing doesn't depend on how many others run.
     [Collection("GUI")]
     public class GuiTests
     {
@@ -57,7 +57,7 @@ namespace PrilaBex.Tests
             }
         }
 
-        [Fact(Skip = "the in-process harness is flaky here: the window's handle is not always ready")]
+        [Fact]
         public void SettingsAreSavedOnCloseAndRestoredAtTheNextStart()
         {
             using (UserHome home = new UserHome())
@@ -78,7 +78,7 @@ namespace PrilaBex.Tests
             }
         }
 
-        [Fact(Skip = "runs jobs inside the test host's AppDomain, which hangs under Mono")]
+        [Fact]
         public void ExecuteShowsTheRanksOutput()
         {
             using (UserHome home = WithStore())
@@ -91,7 +91,7 @@ namespace PrilaBex.Tests
             }
         }
 
-        [Fact(Skip = "runs jobs inside the test host's AppDomain, which hangs under Mono")]
+        [Fact]
         public void TypedInputReachesRankZero()
         {
             using (UserHome home = WithStore())
@@ -104,11 +104,11 @@ namespace PrilaBex.Tests
             }
         }
 
-        [Fact(Skip = "runs jobs inside the test host's AppDomain, which hangs under Mono")]
+        [Fact]
         public void BreakEndsARunningJob()
         {
             using (UserHome home = WithStore())
-            using (Gui gui = Job(home, "/bin/sh -c \"echo started; sleep 60\"", 1))
+            using (Gui gui = Job(home, "/bin/sh -c \"echo started; exec sleep 60\"", 1))
             {
                 gui.Call("execute_button_Click");
                 gui.WaitFor("output_richTextBox", "Text", "started", 60);
@@ -117,7 +117,7 @@ namespace PrilaBex.Tests
             }
         }
 
-        [Fact(Skip = "runs jobs inside the test host's AppDomain, which hangs under Mono")]
+        [Fact]
         public void ExitCodesArePrintedWhenTicked()
         {
             using (UserHome home = WithStore())
@@ -130,7 +130,7 @@ namespace PrilaBex.Tests
             }
         }
 
-        [Fact(Skip = "the in-process harness is flaky here: the window's handle is not always ready")]
+        [Fact]
         public void SaveJobAndLoadJob()
         {
             using (UserHome home = new UserHome())
@@ -154,7 +154,7 @@ namespace PrilaBex.Tests
             }
         }
 
-        [Fact(Skip = "runs jobs inside the test host's AppDomain, which hangs under Mono")]
+        [Fact]
         public void AJobFileGivenWithExecuteRunsAtStart()
         {
             using (UserHome home = WithStore())
@@ -193,27 +193,6 @@ namespace PrilaBex.Tests
         }
 
         [Fact]
-        public void ScanMarksAHostWithNoManagerUnreachableAndClickShowsIt()
-        {
-            using (UserHome home = WithStore())
-            using (Gui gui = Gui.Start(home))
-            {
-                gui.Set("tabControl", "SelectedIndex", 2);
-                gui.Call("clear_hosts_button_Click");
-                gui.Set("one_host_textBox", "Text", "nosuchhost.invalid");
-                gui.Call("one_host_button_Click");
-                gui.Set("credential_comboBox", "Text", "nobody");
-                gui.Call("scan_hosts_button_Click");
-                gui.WaitFor("scan_hosts_button", "Enabled", "True", 30);
-                Assert.Equal("nosuchhost.invalid:1", gui.Hosts());
-                gui.SelectHosts(0);
-                gui.Call("hosts_listView_Click");
-                Assert.Equal("nosuchhost.invalid", gui.Get("hostname_label", "Text"));
-                Assert.Equal("PrilaBex not installed", gui.Get("hostinfo_richTextBox", "Text"));
-            }
-        }
-
-        [Fact]
         public void ResetAndClearHosts()
         {
             using (UserHome home = new UserHome())
@@ -247,7 +226,7 @@ namespace PrilaBex.Tests
                 Assert.Equal(true, gui.Get("removeToolStripMenuItem", "Enabled"));
                 gui.Call("sendTompiexecTabToolStripMenuItem_Click");
                 Assert.Equal("HOSTA HOSTC", gui.Get("hosts_textBox", "Text"));
-                Assert.Equal("Mpiexec", gui.Get("tabControl", "SelectedTab").ToString().Replace("TabPage: {", "").TrimEnd('}'));
+                Assert.Equal("Mpiexec", gui.Get("tabControl", "SelectedTab.Text"));
                 gui.Call("removeToolStripMenuItem_Click");
                 Assert.Equal("HOSTB:0", gui.Hosts());
             }
@@ -296,12 +275,13 @@ namespace PrilaBex.Tests
             }
         }
 
-        [Fact(Skip = "runs jobs inside the test host's AppDomain, which hangs under Mono")]
+        [Fact]
         public void VerifyColoursTheRowsOfATwoRankJob()
         {
             using (UserHome home = WithStore())
             using (Gui gui = Job(home, Mpiexec, 2))
             {
+                gui.Set("tabControl", "SelectedIndex", 3);
                 gui.Call("verify_job_button_Click");
                 string verified = gui.Verified(60);
                 Assert.StartsWith("GOOD GOOD\n", verified);
@@ -309,12 +289,13 @@ namespace PrilaBex.Tests
             }
         }
 
-        [Fact(Skip = "runs jobs inside the test host's AppDomain, which hangs under Mono")]
+        [Fact]
         public void VerifyShowsAMissingProgramAsFailed()
         {
             using (UserHome home = WithStore())
             using (Gui gui = Job(home, "/no/such/program.exe", 1))
             {
+                gui.Set("tabControl", "SelectedIndex", 3);
                 gui.Call("verify_job_button_Click");
                 string verified = gui.Verified(60);
                 Assert.StartsWith("BAD\n", verified);
@@ -337,13 +318,13 @@ namespace PrilaBex.Tests
             }
         }
 
-        [Fact(Skip = "runs jobs inside the test host's AppDomain, which hangs under Mono")]
+        [Fact]
         public void JumpshotStartsTheViewerOnTheLogOfTheApplication()
         {
+            Environment.SetEnvironmentVariable("PATH", UserHome.Bin + ":" + Environment.GetEnvironmentVariable("PATH"));
             using (UserHome home = new UserHome())
             using (Gui gui = Gui.Start(home))
             {
-                Environment.SetEnvironmentVariable("PATH", UserHome.Bin + ":" + Environment.GetEnvironmentVariable("PATH"));
                 string app = Path.Combine(home.Dir, "cpi.exe");
                 File.WriteAllText(app + ".clog2", "");
                 gui.Set("app_comboBox", "Text", app);

@@ -97,6 +97,38 @@ namespace PrilaBex.Tests
         }
 
         [Fact]
+        public void ClusterTabScansTheManagerAndAHostWithNone()
+        {
+            using (UserHome home = Home(account: true))
+                WithManager(home, () =>
+                {
+                    using (Gui gui = Gui.Start(home))
+                    {
+                        gui.Set("tabControl", "SelectedIndex", 2);
+                        gui.Call("clear_hosts_button_Click");
+                        foreach (string host in new string[] { "localhost", "nosuchhost.invalid" })
+                        {
+                            gui.Set("one_host_textBox", "Text", host);
+                            gui.Call("one_host_button_Click");
+                        }
+                        gui.Set("credential_comboBox", "Text", "acct");
+                        gui.Call("scan_hosts_button_Click");
+                        gui.WaitFor("scan_hosts_button", "Enabled", "True", 30);
+                        Assert.Equal("LOCALHOST:2 nosuchhost.invalid:1", gui.Hosts());
+                        Assert.Equal(Session.Version, gui.HostColumn(0, 1));
+                        Assert.Equal(Environment.ProcessorCount.ToString(), gui.HostColumn(0, 4));
+                        gui.SelectHosts(0);
+                        gui.Call("hosts_listView_Click");
+                        Assert.Contains("PrilaBex: " + Session.Version, (string)gui.Get("hostinfo_richTextBox", "Text"));
+                        Assert.Equal("LOCALHOST", gui.Get("hostname_label", "Text"));
+                        gui.SelectHosts(1);
+                        gui.Call("hosts_listView_Click");
+                        Assert.Equal("PrilaBex not installed", gui.Get("hostinfo_richTextBox", "Text"));
+                    }
+                });
+        }
+
+        [Fact]
         public void ValidateThroughTheService()
         {
             using (UserHome home = Home())
