@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -23,6 +24,8 @@ namespace PrilaBex.Tests
         public static Gui Start(UserHome home, params string[] args) { return Start(home, false, args); }
 
         static bool client_channel;
+        // GuiHost.exe ends with its input: the test run holds its end until the run is over.
+        static readonly List<Process> hosts = new List<Process>();
 
         /// <summary>first: the user's first start (no settings yet).</summary>
         public static Gui Start(UserHome home, bool first, params string[] args)
@@ -37,6 +40,7 @@ namespace PrilaBex.Tests
             foreach (string arg in args)
                 command.Append("\"" + arg + "\" ");
             Process p = home.Start("mono", command.ToString(), true);
+            hosts.Add(p);
             string url = p.StandardOutput.ReadLine();
             if (url == null)
                 throw new Exception("GuiHost.exe ended: " + p.StandardError.ReadToEnd());
