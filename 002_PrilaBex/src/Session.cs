@@ -47,7 +47,6 @@ namespace PrilaBex
             stream = client.GetStream();
             reader = new BinaryReader(stream);
             writer = new BinaryWriter(stream);
-            secure = null;
         }
 
         /// <summary>
@@ -174,9 +173,8 @@ namespace PrilaBex
         /// <summary>
         /// Form E: plain frames, no keys (the manager's link to a process's active listener).
         /// </summary>
-        public ClientSession(string host, int port, bool secured)
+        public ClientSession(string host, int port, bool secured) : this(host, port)
         {
-            Attach(new TcpClient(host, port));
         }
     }
 
@@ -185,9 +183,8 @@ namespace PrilaBex
         /// <summary>
         /// Plain frames, no keys.
         /// </summary>
-        public ServerSession(TcpClient client, bool unsecured)
+        public ServerSession(TcpClient client, bool unsecured) : this(client, (SecurityKeys)null)
         {
-            Attach(client);
         }
 
         /// <summary>

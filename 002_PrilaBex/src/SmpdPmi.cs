@@ -132,7 +132,7 @@ namespace PrilaBex
             ArrayList list = new ArrayList();
             int pos = 0;
             string s;
-            while (str != null && (s = ReadString(str, ref pos)) != null)
+            while ((s = ReadString(str, ref pos)) != null)
             {
                 list.Add(s);
             }
@@ -146,7 +146,7 @@ namespace PrilaBex
         {
             ArrayList list = new ArrayList();
             int pos = 0;
-            while (str != null)
+            while (true)
             {
                 int start = pos;
                 if (ReadString(str, ref pos) == null)

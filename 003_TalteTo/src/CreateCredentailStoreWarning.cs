@@ -10,22 +10,12 @@ namespace TalteTo
 	/// </summary>
 	public partial class CreateCredentailStoreWarning : System.Windows.Forms.Form
 	{
-		private System.ComponentModel.IContainer components = null;
 		private System.Windows.Forms.Label info_label;
 		private System.Windows.Forms.Button ok_button;
 
 		public CreateCredentailStoreWarning()
 		{
 			InitializeComponent();
-		}
-
-		protected override void Dispose( bool disposing )
-		{
-			if( disposing && components != null )
-			{
-				components.Dispose();
-			}
-			base.Dispose( disposing );
 		}
 	}
 }

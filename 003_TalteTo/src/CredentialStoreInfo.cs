@@ -9,7 +9,6 @@ namespace TalteTo
 	/// </summary>
 	public partial class CredentialStoreInfo : System.Windows.Forms.Form
 	{
-		private System.ComponentModel.IContainer components = null;
 		private System.Windows.Forms.Label prompt_label;
 		private System.Windows.Forms.Label location_label;
 		public System.Windows.Forms.TextBox location_textBox;
@@ -22,15 +21,6 @@ namespace TalteTo
 		public CredentialStoreInfo()
 		{
 			InitializeComponent();
-		}
-
-		protected override void Dispose( bool disposing )
-		{
-			if( disposing && components != null )
-			{
-				components.Dispose();
-			}
-			base.Dispose( disposing );
 		}
 	}
 }

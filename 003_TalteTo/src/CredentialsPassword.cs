@@ -8,7 +8,6 @@ namespace TalteTo
 	/// </summary>
 	public partial class CredentialsPassword : System.Windows.Forms.Form
 	{
-		private System.ComponentModel.IContainer components = null;
 		private System.Windows.Forms.Label password_label;
 		private System.Windows.Forms.TextBox password_textBox;
 		private System.Windows.Forms.Button ok_button;
@@ -22,15 +21,6 @@ namespace TalteTo
 		public string Password
 		{
 			get { return password_textBox.Text; }
-		}
-
-		protected override void Dispose( bool disposing )
-		{
-			if( disposing && components != null )
-			{
-				components.Dispose();
-			}
-			base.Dispose( disposing );
 		}
 	}
 }

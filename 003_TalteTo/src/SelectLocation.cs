@@ -9,7 +9,6 @@ namespace TalteTo
 	/// </summary>
 	public partial class SelectLocation : System.Windows.Forms.Form
 	{
-		private System.ComponentModel.IContainer components = null;
 		private System.Windows.Forms.RadioButton registry_radioButton;
 		private System.Windows.Forms.RadioButton file_radioButton;
 		private System.Windows.Forms.TextBox file_textBox;
@@ -56,15 +55,6 @@ namespace TalteTo
 				this.DialogResult = DialogResult.None;
 				file_textBox.Focus();
 			}
-		}
-
-		protected override void Dispose( bool disposing )
-		{
-			if( disposing && components != null )
-			{
-				components.Dispose();
-			}
-			base.Dispose( disposing );
 		}
 	}
 }

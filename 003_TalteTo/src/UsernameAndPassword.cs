@@ -9,7 +9,6 @@ namespace TalteTo
 	/// </summary>
 	public partial class UsernameAndPassword : System.Windows.Forms.Form
 	{
-		private System.ComponentModel.IContainer components = null;
 		private System.Windows.Forms.Label prompt_label;
 		private System.Windows.Forms.Label account_label;
 		private System.Windows.Forms.TextBox account_textBox;
@@ -31,15 +30,6 @@ namespace TalteTo
 		public string Password
 		{
 			get { return password_textBox.Text; }
-		}
-
-		protected override void Dispose( bool disposing )
-		{
-			if( disposing && components != null )
-			{
-				components.Dispose();
-			}
-			base.Dispose( disposing );
 		}
 	}
 }

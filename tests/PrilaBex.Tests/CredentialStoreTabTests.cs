@@ -7,22 +7,11 @@ namespace PrilaBex.Tests
 {
     /// <summary>
     /// The jobs of TalteTo's Credential Store tab and its dialogs, through the form's own code
-    /// (under Xvfb). Stores made out of process use no ProtectData (its user key lives in the
-    /// HOME of the process that made it) and no folder (its path is joined with '\').
+    /// (under Xvfb).
     /// </summary>
     [Collection("GUI")]
     public class CredentialStoreTabTests
     {
-        /// <summary>A registry store made by create_credential_store.exe from a response file.</summary>
-        static UserHome WithRegistryStore(string password, string method)
-        {
-            UserHome home = new UserHome();
-            string rsp = Path.Combine(home.Dir, "store.rsp");
-            File.WriteAllText(rsp, password + "\n" + method + "\nregistry\n");
-            home.Run("create_credential_store.exe", "\"" + rsp + "\"");
-            return home;
-        }
-
         static Gui OnKeysTab(UserHome home)
         {
             Gui gui = Gui.Start(home);
@@ -154,7 +143,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void AddAnAccountAndRemoveIt()
         {
-            using (UserHome home = WithRegistryStore("", "none"))
+            using (UserHome home = UserHome.WithStore())
             {
                 using (Gui gui = OnKeysTab(home))
                 {
@@ -179,7 +168,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void CreateNewKeysKeepsTheAccounts()
         {
-            using (UserHome home = WithRegistryStore("", "none"))
+            using (UserHome home = UserHome.WithStore())
             {
                 string hash;
                 using (Gui gui = OnKeysTab(home))
@@ -205,7 +194,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void ExportThePublicKeyForManagePublicKeysImport()
         {
-            using (UserHome home = WithRegistryStore("", "none"))
+            using (UserHome home = UserHome.WithStore())
             {
                 string file = Path.Combine(home.Dir, "my.secure_key");
                 string hash;
@@ -223,7 +212,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void ExecuteWithNoAccountAsksForOneAndCancelStopsTheLaunch()
         {
-            using (UserHome home = WithRegistryStore("", "none"))
+            using (UserHome home = UserHome.WithStore())
             using (Gui gui = Gui.Start(home))
             {
                 gui.Set("app_comboBox", "Text", "hostname");
@@ -240,7 +229,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void AddRefusesABlankPassword()
         {
-            using (UserHome home = WithRegistryStore("", "none"))
+            using (UserHome home = UserHome.WithStore())
             using (Gui gui = OnKeysTab(home))
             {
                 gui.Set("account_textBox", "Text", "bob");

@@ -136,7 +136,8 @@ namespace PrilaBex.Tests
 
         public void WaitFor(string field, string property, string text, int seconds)
         {
-            Wait(delegate { return Get(field, property).ToString().Contains(text); }, seconds, field + "." + property + " holding '" + text + "': " + Get(field, property));
+            try { Wait(delegate { return Get(field, property).ToString().Contains(text); }, seconds, ""); }
+            catch (TimeoutException) { throw new TimeoutException("waited in vain for " + field + "." + property + " holding '" + text + "': " + Get(field, property)); }
         }
 
         Form Dialog(string type, int seconds)
@@ -256,7 +257,7 @@ namespace PrilaBex.Tests
 
         /// <summary>Closes the window the user's way (its settings are saved), without the
         /// Environment.Exit of its FormClosed handler, which would end GuiHost before it replies.</summary>
-        public void Close()
+        void Close()
         {
             if (form == null)
                 return;

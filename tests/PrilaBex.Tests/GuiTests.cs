@@ -5,20 +5,12 @@ using Xunit;
 namespace PrilaBex.Tests
 {
     /// <summary>
-    /// The jobs of TalteTo's tabs, through the form's own code (under Xvfb). The run-job tests need
-    /// PelritorPM.exe in bin/.
+    /// The jobs of TalteTo's tabs, through the form's own code (under Xvfb).
     /// </summary>
     // One window at a time, so that a job's timing doesn't depend on how many others run.
     [Collection("GUI")]
     public class GuiTests
     {
-        static UserHome WithStore()
-        {
-            UserHome home = new UserHome();
-            home.Run("create_credential_store.exe", "-default");
-            return home;
-        }
-
         static void WaitForFile(string file)
         {
             for (int i = 0; i < 100 && !File.Exists(file); i++)
@@ -28,15 +20,8 @@ namespace PrilaBex.Tests
 
         static string Mpiexec { get { return Path.Combine(UserHome.Bin, "mpiexec.exe"); } }
 
-        /// <summary>The run-job tests start PelritorPM.exe beside TalteTo.exe.</summary>
-        static void NeedsManager()
-        {
-            Assert.True(File.Exists(Path.Combine(UserHome.Bin, "PelritorPM.exe")), "PelritorPM.exe is not in bin/");
-        }
-
         static Gui Job(UserHome home, string app, int n)
         {
-            NeedsManager();
             Gui gui = Gui.Start(home);
             gui.Set("app_comboBox", "Text", app);
             gui.Set("numericUpDown", "Value", (decimal)n);
@@ -81,7 +66,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void ExecuteShowsTheRanksOutput()
         {
-            using (UserHome home = WithStore())
+            using (UserHome home = UserHome.WithStore())
             using (Gui gui = Job(home, Mpiexec + " -version", 2))
             {
                 gui.Call("execute_button_Click");
@@ -94,7 +79,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void TypedInputReachesRankZero()
         {
-            using (UserHome home = WithStore())
+            using (UserHome home = UserHome.WithStore())
             using (Gui gui = Job(home, "/bin/sh -c \"echo ready; read line; echo got $line\"", 1))
             {
                 gui.Call("execute_button_Click");
@@ -107,7 +92,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void BreakEndsARunningJob()
         {
-            using (UserHome home = WithStore())
+            using (UserHome home = UserHome.WithStore())
             using (Gui gui = Job(home, "/bin/sh -c \"echo started; exec sleep 60\"", 1))
             {
                 gui.Call("execute_button_Click");
@@ -120,7 +105,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void ExitCodesArePrintedWhenTicked()
         {
-            using (UserHome home = WithStore())
+            using (UserHome home = UserHome.WithStore())
             using (Gui gui = Job(home, "/bin/sh -c \"exit 3\"", 1))
             {
                 gui.Set("exitcodes_checkBox", "Checked", true);
@@ -157,11 +142,10 @@ namespace PrilaBex.Tests
         [Fact]
         public void AJobFileGivenWithExecuteRunsAtStart()
         {
-            using (UserHome home = WithStore())
+            using (UserHome home = UserHome.WithStore())
             {
                 string file = Path.Combine(home.Dir, "job.txt");
-                NeedsManager();
-                File.WriteAllText(file, "exe " + Mpiexec + " -version\nn 1\nlocalonly yes\n");
+                    File.WriteAllText(file, "exe " + Mpiexec + " -version\nn 1\nlocalonly yes\n");
                 using (Gui gui = Gui.Start(home, file, "/execute"))
                     gui.WaitFor("output_richTextBox", "Text", Session.Version, 60);
             }
@@ -278,7 +262,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void VerifyColoursTheRowsOfATwoRankJob()
         {
-            using (UserHome home = WithStore())
+            using (UserHome home = UserHome.WithStore())
             using (Gui gui = Job(home, Mpiexec, 2))
             {
                 gui.Set("tabControl", "SelectedIndex", 3);
@@ -292,7 +276,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void VerifyShowsAMissingProgramAsFailed()
         {
-            using (UserHome home = WithStore())
+            using (UserHome home = UserHome.WithStore())
             using (Gui gui = Job(home, "/no/such/program.exe", 1))
             {
                 gui.Set("tabControl", "SelectedIndex", 3);
@@ -321,7 +305,6 @@ namespace PrilaBex.Tests
         [Fact]
         public void JumpshotStartsTheViewerOnTheLogOfTheApplication()
         {
-            Environment.SetEnvironmentVariable("PATH", UserHome.Bin + ":" + Environment.GetEnvironmentVariable("PATH"));
             using (UserHome home = new UserHome())
             using (Gui gui = Gui.Start(home))
             {

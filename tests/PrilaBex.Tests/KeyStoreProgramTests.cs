@@ -10,13 +10,12 @@ namespace PrilaBex.Tests
         {
             using (UserHome home = new UserHome())
             {
-                // The masked prompts read a terminal: script gives the program one.
                 string answers = string.Format("yes\npw1\nsymmetric\n2\n{0}\n", home.Dir);
-                home.Run("/usr/bin/script", "-qec \"mono " + Path.Combine(UserHome.Bin, "create_credential_store.exe") + "\" /dev/null", answers, exe_path: true);
+                home.RunInTerminal("create_credential_store.exe", "", answers);
                 Assert.Contains("Credential store written to file", home.Output);
                 string store = Path.Combine(home.Dir, "CredentialStore.xml");
                 Assert.True(CredentialStore.RequiresPassword(store));
-                home.Run("/usr/bin/script", "-qec \"mono " + Path.Combine(UserHome.Bin, "manage_public_keys.exe") + " /export key.xml " + store + "\" /dev/null", "pw1\n", exe_path: true);
+                home.RunInTerminal("manage_public_keys.exe", "/export key.xml " + store, "pw1\n");
                 Assert.Contains("Public key written to file", home.Output);
                 Assert.True(File.Exists(Path.Combine(home.Dir, "key.xml")));
             }

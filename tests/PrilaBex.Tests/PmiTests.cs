@@ -129,8 +129,7 @@ class PmiModes
         /// </summary>
         static UserHome Home(string source = null)
         {
-            UserHome home = new UserHome();
-            home.Run("create_credential_store.exe", "-default");
+            UserHome home = UserHome.WithStore();
             Directory.CreateDirectory(Path.Combine(home.Dir, "app"));
             foreach (string file in Directory.GetFiles(UserHome.Bin))
                 File.Copy(file, Path.Combine(home.Dir, "app", Path.GetFileName(file)));

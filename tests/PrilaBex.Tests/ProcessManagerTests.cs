@@ -15,22 +15,10 @@ namespace PrilaBex.Tests
         // A program that prints its rank, arguments, FOO and working directory, and exits with EXITCODE.
         const string ArgsScript = "#!/bin/sh\necho \"rank=$PMI_RANK args=$* foo=$FOO pwd=$(pwd)\"\nexit ${EXITCODE:-0}\n";
 
-        static UserHome Home(string script = null)
-        {
-            UserHome home = new UserHome();
-            home.Run("create_credential_store.exe", "-default");
-            if (script != null)
-            {
-                File.WriteAllText(Path.Combine(home.Dir, "prog.sh"), script);
-                home.Run("/bin/chmod", "+x prog.sh", exe_path: true);
-            }
-            return home;
-        }
-
         [Fact]
         public void LocalonlyHostname()
         {
-            using (UserHome home = Home())
+            using (UserHome home = UserHome.WithStore())
             {
                 string output = home.Run("mpiexec.exe", "-localonly 2 hostname", seconds: 30);
                 Assert.Equal(0, home.ExitCode);
@@ -41,7 +29,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void RanksPrintArgumentsAndRank()
         {
-            using (UserHome home = Home(ArgsScript))
+            using (UserHome home = UserHome.WithStore(ArgsScript))
             {
                 string output = home.Run("mpiexec.exe", "-n 3 -localonly " + Path.Combine(home.Dir, "prog.sh") + " a \"b c\"", seconds: 30);
                 Assert.Equal(0, home.ExitCode);
@@ -53,7 +41,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void EnvWdirAndExitCodes()
         {
-            using (UserHome home = Home(ArgsScript))
+            using (UserHome home = UserHome.WithStore(ArgsScript))
             {
                 string output = home.Run("mpiexec.exe", "-localonly 2 -env FOO bar -env EXITCODE 3 -wdir /tmp -exitcodes " + Path.Combine(home.Dir, "prog.sh"), seconds: 30);
                 Assert.Equal(3, home.ExitCode);
@@ -66,7 +54,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void TimeoutKillsASleepingProgram()
         {
-            using (UserHome home = Home())
+            using (UserHome home = UserHome.WithStore())
             {
                 Stopwatch watch = Stopwatch.StartNew();
                 string output = home.Run("mpiexec.exe", "-localonly 1 -timeout 2 /bin/sleep 30", seconds: 20);
@@ -79,7 +67,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void StdinReachesRankZero()
         {
-            using (UserHome home = Home("#!/bin/sh\nread line\necho \"got: $line\"\n"))
+            using (UserHome home = UserHome.WithStore("#!/bin/sh\nread line\necho \"got: $line\"\n"))
             {
                 string output = home.Run("mpiexec.exe", "-localonly 1 " + Path.Combine(home.Dir, "prog.sh"), "hello there\n", seconds: 30);
                 Assert.Contains("got: hello there", output);
@@ -90,7 +78,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void ConfigfileWithTwoLines()
         {
-            using (UserHome home = Home(ArgsScript))
+            using (UserHome home = UserHome.WithStore(ArgsScript))
             {
                 string prog = Path.Combine(home.Dir, "prog.sh");
                 File.WriteAllText(Path.Combine(home.Dir, "job.txt"), "-localonly -n 1 " + prog + " first\n-n 1 " + prog + " second\n");
@@ -104,7 +92,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void MissingProgramReportsTheLaunchFailure()
         {
-            using (UserHome home = Home())
+            using (UserHome home = UserHome.WithStore())
             {
                 string output = home.Run("mpiexec.exe", "-localonly 1 no_such_program_here", seconds: 20);
                 Assert.Contains("launch failed:", output);

@@ -22,10 +22,7 @@ namespace PrilaBex.Tests
         /// </summary>
         static UserHome Home(bool account = false)
         {
-            UserHome home = new UserHome();
-            home.Run("create_credential_store.exe", "-default");
-            File.WriteAllText(Path.Combine(home.Dir, "prog.sh"), RankScript);
-            home.Run("/bin/chmod", "+x prog.sh", exe_path: true);
+            UserHome home = UserHome.WithStore(RankScript);
             File.WriteAllText(Path.Combine(home.Dir, "pwd.txt"), "acct\npw\n");
             if (account)
                 home.Run("/usr/bin/csharp", "-r:" + Path.Combine(UserHome.Bin, "PrilaBex.dll") + " -e \"var s = new PrilaBex.CredentialStore(\\\"\\\"); var c = new PrilaBex.SecureCredential(s.Keys); c.Account = \\\"acct\\\"; c.Password = \\\"pw\\\"; s.AddCredential(c);\"", exe_path: true);
@@ -64,18 +61,13 @@ namespace PrilaBex.Tests
             }
         }
 
-        static string Script(string program, string args)
-        {
-            return "-qec \"mono " + Path.Combine(UserHome.Bin, program) + " " + args + "\" /dev/null";
-        }
-
         [Fact]
         public void HostWithTheAccountTypedAtThePrompt()
         {
             using (UserHome home = Home())
                 WithManager(home, () =>
                 {
-                    string output = home.Run("/usr/bin/script", Script("mpiexec.exe", "-n 2 -host localhost " + Path.Combine(home.Dir, "prog.sh")), "acct\npw\n", 30, true);
+                    string output = home.RunInTerminal("mpiexec.exe", "-n 2 -host localhost " + Path.Combine(home.Dir, "prog.sh"), "acct\npw\n", 30);
                     Assert.Contains("Account:", output);
                     Assert.Contains("rank=0", output);
                     Assert.Contains("rank=1", output);

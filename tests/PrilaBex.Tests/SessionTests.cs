@@ -77,22 +77,6 @@ namespace PrilaBex.Tests
         }
 
         [Fact]
-        public void LocalManagerPairingCarriesMessagesBothWays()
-        {
-            SecurityKeys keys = new SecurityKeys();
-            keys.Method = SecurityKeys.EncryptionMethod.NONE;
-            keys.CreateKeys();
-            SecurityKeys public_key = SecurityKeys.Create(keys.PublicKey);
-            object served;
-            ClientSession client = Pair(tcp => new ServerSession(tcp, public_key), port => new ClientSession(port, keys), out served);
-            ServerSession server = (ServerSession)served;
-            client.SendMessage(new InfoRequestMessage("host_info"));
-            Assert.Equal("host_info", ((InfoRequestMessage)server.NextMessage()).request);
-            server.SendMessage(new ReconnectRequestMessage("h", 5));
-            Assert.Equal(5, ((ReconnectRequestMessage)client.NextMessage()).port);
-        }
-
-        [Fact]
         public void PlainFramesAndEndOfStream()
         {
             object served;

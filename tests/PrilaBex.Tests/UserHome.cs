@@ -20,6 +20,22 @@ namespace PrilaBex.Tests
             Directory.CreateDirectory(Path.Combine(Dir, "machine"));
         }
 
+        /// <summary>
+        /// A home with the store that create_credential_store.exe -default makes and, with a
+        /// script, that script as the executable prog.sh.
+        /// </summary>
+        public static UserHome WithStore(string script = null)
+        {
+            UserHome home = new UserHome();
+            home.Run("create_credential_store.exe", "-default");
+            if (script != null)
+            {
+                File.WriteAllText(Path.Combine(home.Dir, "prog.sh"), script);
+                home.Run("/bin/chmod", "+x prog.sh", exe_path: true);
+            }
+            return home;
+        }
+
         public string Output;
         public int ExitCode;
 
@@ -38,6 +54,8 @@ namespace PrilaBex.Tests
             si.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Dir, "machine");
             si.EnvironmentVariables["MONO_IOMAP"] = "all";
             si.EnvironmentVariables["PRILABEX_DIR"] = Bin;
+            // as the README's start commands: Jumpshot's javaw.exe is found in bin/
+            si.EnvironmentVariables["PATH"] = Bin + ":" + si.EnvironmentVariables["PATH"];
             return Process.Start(si);
         }
 
@@ -63,6 +81,14 @@ namespace PrilaBex.Tests
             ExitCode = p.ExitCode;
             lock (output) Output = output.ToString();
             return Output;
+        }
+
+        /// <summary>
+        /// Runs exe of the output folder in a terminal (script gives it one), for the masked prompts.
+        /// </summary>
+        public string RunInTerminal(string exe, string args, string input, int seconds = 60)
+        {
+            return Run("/usr/bin/script", "-qec \"mono " + Path.Combine(Bin, exe) + " " + args + "\" /dev/null", input, seconds, true);
         }
 
         public void Dispose()

@@ -13,13 +13,6 @@ namespace PrilaBex.Tests
     {
         static readonly string Mpiexec = Path.Combine(UserHome.Bin, "mpiexec.exe");
 
-        static UserHome NewHome()
-        {
-            UserHome home = new UserHome();
-            home.Run("create_credential_store.exe", "-default");
-            return home;
-        }
-
         static int Count(string text, string part)
         {
             return text.Split(new string[] { part }, StringSplitOptions.None).Length - 1;
@@ -28,7 +21,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void EachNodeShowsCommandLineAndWorkingDirectory()
         {
-            using (UserHome home = NewHome())
+            using (UserHome home = UserHome.WithStore())
             {
                 string output = home.Run("mpiexec.exe", "-validate -localonly 2 " + Mpiexec + " -version");
                 Assert.Equal(0, home.ExitCode);
@@ -41,7 +34,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void MissingProgramIsAnErrorMissingDirectoryAWarning()
         {
-            using (UserHome home = NewHome())
+            using (UserHome home = UserHome.WithStore())
             {
                 Assert.Contains("ERROR: Path not found: nothere.exe", home.Run("mpiexec.exe", "-validate -localonly 1 nothere.exe"));
                 Assert.Equal(255, home.ExitCode); // -1
@@ -87,7 +80,7 @@ namespace PrilaBex.Tests
         [Fact]
         public void MissingDllsOfAPeProgram()
         {
-            using (UserHome home = NewHome())
+            using (UserHome home = UserHome.WithStore())
             {
                 // beside the program (not in the working directory), found without regard to case
                 string app = Path.Combine(home.Dir, "app");
