@@ -443,8 +443,8 @@ namespace PrilaBex
 
 		private void ReadFromRegistry( string password )
 		{
-			// Failures inside are swallowed. A wrong password leaves an empty credential list
-			// rather than throwing.
+			// A wrong password throws, as Read does; other failures inside are swallowed.
+			bool bad_password = false;
 			use_registry = true;
 			try
 			{
@@ -453,12 +453,10 @@ namespace PrilaBex
 				if ( rkey != null )
 				{
 					string private_key = (string)rkey.GetValue( "SecurityKeys", "" );
-					try
+					keys = SecurityKeys.Create( private_key, password );
+					if ( keys == null )
 					{
-						keys = new SecurityKeys( private_key, password );
-					}
-					catch
-					{
+						bad_password = true;
 						rkey.Close();
 						return;
 					}
@@ -482,6 +480,13 @@ namespace PrilaBex
 				}
 			}
 			catch {}
+			finally
+			{
+				if ( bad_password )
+				{
+					throw new Exception("Unable to create the security keys with the given private key and password.");
+				}
+			}
 		}
 
 		private void Write( string filename )

@@ -774,9 +774,9 @@ namespace PrilaBex
 		{
 			if (exe == null || exe.Length == 0)
 				return null;
-			// A leading '\' or a drive letter counts as fully qualified. The directory is returned
-			// without checking that the file exists.
-			if (exe[0] == '\\' || (exe.Length>1 && exe[1] == ':'))
+			// A leading '\' or '/' or a drive letter counts as fully qualified. The directory is
+			// returned without checking that the file exists.
+			if (exe[0] == '\\' || exe[0] == '/' || (exe.Length>1 && exe[1] == ':'))
 			{
 				// fully qualified
 				exe = DriveMapping.ExeToUNC(exe);
@@ -819,7 +819,7 @@ namespace PrilaBex
 			}
 
 			// see if we were given a relative path and just didn't find it
-			if (exe.IndexOf('\\') > 0)
+			if (exe.IndexOfAny(new char[] {'\\', '/'}) > 0)
 			{
 				throw new Exception("The specified file does not exist: "+exe);
 			}
@@ -1588,6 +1588,13 @@ namespace PrilaBex
 							else
 								global_options.env[args[argi + 1]] = args[argi + 2];
 							argi += 2;
+							break;
+						case "genvlist":
+							argi++;
+							if (argi == args.Length)
+								throw new Exception("No list of environment variable names specified after the -genvlist option");
+							foreach (string name in args[argi].Split(','))
+								global_options.env[name] = Environment.GetEnvironmentVariable(name);
 							break;
 
 						case "logon":

@@ -2,6 +2,7 @@ namespace PrilaBex {
     using System;
     using System.IO;
     using System.IO.Pipes;
+    using System.Linq;
     using System.Collections;
     using System.Threading;
     using System.Diagnostics;
@@ -297,10 +298,15 @@ namespace PrilaBex {
 
         /// <summary>
         /// Looks for exe in each directory of path (one directory or a ';' list, environment
-        /// variables expanded), then on this host's PATH; returns exe unchanged when not found.
+        /// variables expanded), or, when path names none, on this host's PATH; returns exe in the
+        /// first directory of path, or unchanged, when not found.
         /// </summary>
         private static string SearchForExecutable(string path, string exe) {
-            string dirs = Environment.ExpandEnvironmentVariables(path == null ? "" : path) + ";" + Environment.GetEnvironmentVariable("PATH");
+            string dirs = Environment.ExpandEnvironmentVariables(path == null ? "" : path);
+            string first = dirs.Split(';').FirstOrDefault(dir => dir.Length > 0);
+            if (first == null) {
+                dirs = Environment.GetEnvironmentVariable("PATH") ?? "";
+            }
             foreach (string dir in dirs.Split(';', Path.PathSeparator)) {
                 try {
                     if (dir.Length > 0 && File.Exists(Path.Combine(dir, exe))) {
@@ -311,7 +317,7 @@ namespace PrilaBex {
                     }
                 } catch {}
             }
-            return exe;
+            return first == null ? exe : Path.Combine(first, exe);
         }
     }
 }

@@ -297,9 +297,7 @@ namespace PrilaBex {
 
             if (message.env != null) {
                 foreach(String key in message.env.Keys) {
-                    // Add throws on a key already present, so a duplicate name in the job
-                    // environment fails the launch.
-                    process.StartInfo.EnvironmentVariables.Add(key, (String)message.env[key]);
+                    process.StartInfo.EnvironmentVariables[key] = (String)message.env[key];
                 }
             }
 

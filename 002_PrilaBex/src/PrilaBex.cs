@@ -382,6 +382,18 @@ namespace PrilaBex {
 			    }
 			}
 		    }
+		} else if (_stream == Console.In && !Console.IsInputRedirected) {
+		    // A terminal is read a line at a time: its ReadLine echoes the line and returns it at
+		    // Enter, where Mono's one-character reads wait for a further line.
+		    string line;
+		    while ((line = _stream.ReadLine()) != null) {
+			line += "\n";
+			msg.SetBuffer(line.ToCharArray(), 0, line.Length);
+			foreach(ClientSession cs in _clients)
+			{
+			    cs.SendMessage(msg);
+			}
+		    }
 		} else {
 		    // Reads one character at a time, so each keystroke is forwarded as soon as it is
 		    // available.

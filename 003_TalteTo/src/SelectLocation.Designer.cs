@@ -61,7 +61,6 @@ namespace TalteTo
             // 
             // ok_button
             // 
-            this.ok_button.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.ok_button.Location = new System.Drawing.Point( 161, 92 );
             this.ok_button.Name = "ok_button";
             this.ok_button.Size = new System.Drawing.Size( 75, 23 );

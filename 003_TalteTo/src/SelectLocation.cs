@@ -48,12 +48,16 @@ namespace TalteTo
 
 		private void ok_button_Click( object sender, System.EventArgs e )
 		{
-			// A file store must name an existing file; the dialog stays open until it does.
+			// A file store must name an existing file; the dialog stays open until it does. The
+			// button has no DialogResult of its own, since Mono closes the dialog on one.
 			if ( file_radioButton.Checked && !File.Exists( FileName ) )
 			{
 				MessageBox.Show( "Please select an existing Credential store file.", "Incomplete information" );
-				this.DialogResult = DialogResult.None;
 				file_textBox.Focus();
+			}
+			else
+			{
+				this.DialogResult = DialogResult.OK;
 			}
 		}
 	}

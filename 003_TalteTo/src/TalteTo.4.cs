@@ -312,6 +312,7 @@ namespace TalteTo
             // The store is opened lazily here; without a password it is opened with an empty one,
             // and the login controls are touched only when bPrintErrors is set, which is the
             // UI-thread path.
+            lock (store_mutex)
             if (store == null)
             {
                 // In the event that the credential store wasn't opened, but also doesn't have a password

@@ -213,6 +213,11 @@ namespace TalteTo {
 		/// </summary>
 		ProcessGroup stager_pg;
 		CredentialStore store;
+		/// <summary>
+		/// Held while the scan workers open the store lazily: Mono's ProtectedData fails when
+		/// two threads decrypt at once.
+		/// </summary>
+		object store_mutex = new object();
 
 		/// <summary>
 		/// Untyped list; elements are cast back when read, so anything added must match what the

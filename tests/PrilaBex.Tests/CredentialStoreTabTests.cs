@@ -130,12 +130,41 @@ namespace PrilaBex.Tests
 
                     gui.ClickAsync("select_location_button_Click");
                     gui.DialogSet("SelectLocation", "file_radioButton", "Checked", true);
+                    gui.DialogSet("SelectLocation", "file_textBox", "Text", file + ".missing");
+                    gui.DialogClick("SelectLocation", "ok_button");
+                    Assert.Equal("Please select an existing Credential store file.", gui.MessageBoxText(10));
+                    // the dialog stays open until the choice is complete
                     gui.DialogSet("SelectLocation", "file_textBox", "Text", file);
-                    gui.DialogClose("SelectLocation", DialogResult.OK);
+                    gui.DialogClick("SelectLocation", "ok_button");
                     gui.DialogSet("CredentialsPassword", "password_textBox", "Text", "pw");
                     gui.DialogClose("CredentialsPassword", DialogResult.OK);
                     gui.WaitFor("location_textBox", "Text", file, 30);
                     Assert.Equal(file_hash, gui.Get("pubkey_hash_textBox", "Text"));
+                }
+            }
+        }
+
+        [Fact]
+        public void LoginWithAWrongPasswordToARegistryStoreThenTheRightOne()
+        {
+            using (UserHome home = new UserHome())
+            {
+                File.WriteAllText(Path.Combine(home.Dir, "answers.txt"), "pw\nprotect\nregistry\n");
+                home.Run("create_credential_store.exe", "answers.txt");
+                using (Gui gui = OnKeysTab(home))
+                {
+                    gui.Set("store_password_textBox", "Text", "wrong");
+                    gui.ClickAsync("login_button_Click");
+                    Assert.StartsWith("Unable to open the Credential store with the provided password", gui.MessageBoxText(10));
+                    Assert.Null(gui.Get("this", "store"));
+                    gui.Set("store_password_textBox", "Text", "pw");
+                    gui.Call("login_button_Click");
+                    Assert.Equal(false, gui.Get("login_button", "Enabled"));
+                    gui.Set("tabControl", "SelectedIndex", 0);
+                    gui.Set("app_comboBox", "Text", "hostname");
+                    gui.Set("localonly_checkBox", "Checked", true);
+                    gui.Call("execute_button_Click");
+                    gui.WaitFor("output_richTextBox", "Text", Environment.MachineName, 60);
                 }
             }
         }

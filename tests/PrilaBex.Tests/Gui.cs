@@ -165,6 +165,13 @@ namespace PrilaBex.Tests
             dialog.Invoke(new MethodInvoker(delegate { object o = Member(dialog, field); o.GetType().GetProperty(property).SetValue(o, value, null); }));
         }
 
+        /// <summary>Clicks a button of the dialog of this type: it returns at once.</summary>
+        public void DialogClick(string type, string button)
+        {
+            Form dialog = Dialog(type, 10);
+            dialog.BeginInvoke(new MethodInvoker(((Button)Member(dialog, button)).PerformClick));
+        }
+
         /// <summary>Ends the dialog of this type as its button with that result does.</summary>
         public void DialogClose(string type, DialogResult result)
         {

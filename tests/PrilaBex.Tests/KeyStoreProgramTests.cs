@@ -22,6 +22,19 @@ namespace PrilaBex.Tests
         }
 
         [Fact]
+        public void WrongPassphraseOnARegistryStoreIsRefused()
+        {
+            using (UserHome home = new UserHome())
+            {
+                File.WriteAllText(Path.Combine(home.Dir, "answers.txt"), "pw\nsymmetric\nregistry\n");
+                home.Run("create_credential_store.exe", "answers.txt");
+                Assert.Contains("Unable to open the Credential Store", home.RunInTerminal("manage_public_keys.exe", "/export key.xml", "wrong\n"));
+                Assert.False(File.Exists(Path.Combine(home.Dir, "key.xml")));
+                Assert.Contains("Unable to open the Credential Store", home.RunInTerminal("mpiexec.exe", "-localonly 1 hostname", "wrong\n", 30));
+            }
+        }
+
+        [Fact]
         public void ResponseFileAndDefaultStores()
         {
             using (UserHome home = new UserHome())

@@ -52,6 +52,27 @@ namespace PrilaBex.Tests
         }
 
         [Fact]
+        public void EnvReplacesAnInheritedVariable()
+        {
+            using (UserHome home = UserHome.WithStore("#!/bin/sh\necho \"home=$HOME\"\n"))
+            {
+                Assert.Contains("home=/tmp", home.Run("mpiexec.exe", "-localonly 1 -env HOME /tmp " + Path.Combine(home.Dir, "prog.sh"), seconds: 30));
+                Assert.Equal(0, home.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void GenvlistPassesTheCurrentValues()
+        {
+            using (UserHome home = UserHome.WithStore(ArgsScript))
+            {
+                string output = home.Run("/usr/bin/env", "FOO=bar EXITCODE=3 mono " + Path.Combine(UserHome.Bin, "mpiexec.exe") + " -genvlist FOO,EXITCODE -localonly 1 " + Path.Combine(home.Dir, "prog.sh"), seconds: 30, exe_path: true);
+                Assert.Contains("rank=0 args= foo=bar", output);
+                Assert.Equal(3, home.ExitCode);
+            }
+        }
+
+        [Fact]
         public void TimeoutKillsASleepingProgram()
         {
             using (UserHome home = UserHome.WithStore())
@@ -72,6 +93,15 @@ namespace PrilaBex.Tests
                 string output = home.Run("mpiexec.exe", "-localonly 1 " + Path.Combine(home.Dir, "prog.sh"), "hello there\n", seconds: 30);
                 Assert.Contains("got: hello there", output);
                 Assert.Equal(0, home.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void InputTypedAtATerminalReachesRankZero()
+        {
+            using (UserHome home = UserHome.WithStore("#!/bin/sh\nread line\necho \"got: $line\"\n"))
+            {
+                Assert.Contains("got: typed one", home.RunInTerminal("mpiexec.exe", "-localonly 1 " + Path.Combine(home.Dir, "prog.sh"), "typed one\n", 30));
             }
         }
 
@@ -97,6 +127,9 @@ namespace PrilaBex.Tests
                 string output = home.Run("mpiexec.exe", "-localonly 1 no_such_program_here", seconds: 20);
                 Assert.Contains("launch failed:", output);
                 Assert.NotEqual(0, home.ExitCode);
+                // not the hostname on PATH
+                Assert.Contains("launch failed: ApplicationName='/no/such/dir/hostname'", home.Run("mpiexec.exe", "-localonly 1 /no/such/dir/hostname", seconds: 20));
+                Assert.Contains("The specified file does not exist: no/such/hostname", home.Run("mpiexec.exe", "-localonly 1 no/such/hostname", seconds: 20));
             }
         }
 

@@ -99,16 +99,15 @@ namespace PrilaBex.Tests
                         gui.Set("tabControl", "SelectedIndex", 2);
                         gui.Call("clear_hosts_button_Click");
                         gui.Set("credential_comboBox", "Text", "acct");
-                        // One host a scan: the first scan's threads each open the store, which
-                        // Mono's ProtectedData doesn't do reliably at the same time.
-                        foreach (string host in new string[] { "localhost", "nosuchhost.invalid" })
+                        // one scan of all three: its threads open the store at the same time
+                        foreach (string host in new string[] { "localhost", "nosuchhost.invalid", Environment.MachineName })
                         {
                             gui.Set("one_host_textBox", "Text", host);
                             gui.Call("one_host_button_Click");
-                            gui.Call("scan_hosts_button_Click");
-                            gui.WaitFor("scan_hosts_button", "Enabled", "True", 30);
                         }
-                        Assert.Equal("LOCALHOST:2 nosuchhost.invalid:1", gui.Hosts());
+                        gui.Call("scan_hosts_button_Click");
+                        gui.WaitFor("scan_hosts_button", "Enabled", "True", 30);
+                        Assert.Equal("LOCALHOST:2 nosuchhost.invalid:1 " + Environment.MachineName.ToUpper() + ":2", gui.Hosts());
                         Assert.Equal(Session.Version, gui.HostColumn(0, 1));
                         Assert.Equal(Environment.ProcessorCount.ToString(), gui.HostColumn(0, 4));
                         gui.SelectHosts(0);

@@ -38,6 +38,9 @@ namespace PrilaBex.Tests
             {
                 Assert.Contains("ERROR: Path not found: nothere.exe", home.Run("mpiexec.exe", "-validate -localonly 1 nothere.exe"));
                 Assert.Equal(255, home.ExitCode); // -1
+                // a program named by its path is not looked for on PATH
+                Assert.Contains("ERROR: Path not found: /no/such/dir/hostname", home.Run("mpiexec.exe", "-validate -localonly 1 /no/such/dir/hostname"));
+                Assert.Equal(255, home.ExitCode);
                 string missing_dir = Path.Combine(home.Dir, "nodir");
                 Assert.Contains("WARNING: Working directory not found: " + missing_dir, home.Run("mpiexec.exe", "-validate -localonly 1 -wdir " + missing_dir + " " + Mpiexec));
                 Assert.Equal(0, home.ExitCode);
