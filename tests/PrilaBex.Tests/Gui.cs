@@ -277,6 +277,9 @@ namespace PrilaBex.Tests
         public void Dispose()
         {
             try { Call("break_button_Click"); } catch { }
+            // The job's output watcher writes to the window until it enables Execute: closing
+            // the window before that ends GuiHost with the watcher's exception.
+            try { WaitFor("execute_button", "Enabled", "True", 30); } catch { }
             Close();
         }
     }
