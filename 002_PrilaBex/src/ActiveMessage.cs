@@ -116,7 +116,7 @@ public class ActiveMessage : Message
 		CreateActiveXml( xwriter );
 
 		xwriter.Close();
-		return ( stream.GetBuffer() );
+		return ( stream.ToArray() );
 	}
 
 	public void FromXmlBuffer( byte [] buffer )

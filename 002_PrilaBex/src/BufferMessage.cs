@@ -37,7 +37,7 @@ namespace PrilaBex
             // Closing flushes the writer's pending output into the stream before its bytes are
             // taken.
             xwriter.Close();
-            return bufferStream.GetBuffer();
+            return bufferStream.ToArray();
         }
 
         public void FromXmlBuffer(byte[] buffer)

@@ -98,6 +98,13 @@ namespace PrilaBex
 			{
 				return false;
 			}
+			finally
+			{
+				if ( rkey != null )
+				{
+					rkey.Close();
+				}
+			}
 			return true;
 		}
 
@@ -522,6 +529,8 @@ namespace PrilaBex
 				RegistryKey rkey = Registry.CurrentUser.CreateSubKey( "Software\\Pelritor\\CredentialStore" );
 				if ( rkey != null )
 				{
+					// Taken before anything is deleted: without keys the store is left as it is.
+					string private_key = keys.PrivateKey;
 					string [] value_names = rkey.GetValueNames();
 					// Existing values are deleted first so that removed accounts do not survive
 					// the rewrite.
@@ -530,7 +539,7 @@ namespace PrilaBex
 						rkey.DeleteValue( value_name );
 					}
 					rkey.SetValue( "location", "registry" );
-					rkey.SetValue( "SecurityKeys", keys.PrivateKey );
+					rkey.SetValue( "SecurityKeys", private_key );
 					if ( credentials != null )
 					{
 						foreach ( SecureCredential credential in credentials )

@@ -51,7 +51,7 @@ public class HostInfoMessage : Message
 		CreateHostInfoXml( xwriter );
 
 		xwriter.Close();
-		return ( stream.GetBuffer() );
+		return ( stream.ToArray() );
 	}
 
 	public void FromXmlBuffer( byte [] buffer )

@@ -47,7 +47,7 @@ public class InfoRequestMessage : Message
 		CreateInfoRequestXml( xwriter );
 
 		xwriter.Close();
-		return ( stream.GetBuffer() );
+		return ( stream.ToArray() );
 	}
 
 	public void FromXmlBuffer( byte [] buffer )

@@ -77,7 +77,7 @@ public class LaunchInfoMessage : Message
 		CreateLaunchInfoXml( xwriter );
 
 		xwriter.Close();
-		return ( stream.GetBuffer() );
+		return ( stream.ToArray() );
 	}
 
 	public void FromXmlBuffer( byte [] buffer )

@@ -44,8 +44,7 @@ namespace PrilaBex
         }
 
         /// <summary>
-        /// Checks the envelope's end tag without reading past it, so the NUL padding that
-        /// GetBuffer leaves after the document is never parsed.
+        /// Checks the envelope's end tag without reading past it.
         /// </summary>
         public static void FinishXmlReader(XmlTextReader xreader)
         {

@@ -123,8 +123,9 @@ namespace PrilaBex
 			// path, so a relative source is resolved against the current directory.
 			string stage_src = Path.GetFullPath(options.stage_src.Trim());
 			string stage_dest;
+			// The destination is a path on the target machines, so it is not resolved here.
 			if (options.stage_dest != null)
-				stage_dest = Path.GetFullPath(options.stage_dest.Trim());
+				stage_dest = options.stage_dest.Trim();
 			else
 				stage_dest = stage_src;
 
@@ -1581,7 +1582,7 @@ namespace PrilaBex
 						case "genv":
 							// Needs both a name and a value. Both are read by offset, and argi
 							// then skips over them.
-							if (argi + 2 == args.Length)
+							if (argi + 2 >= args.Length)
 								throw new Exception(string.Format("No keyval pair specified after the -{0} option", arg));
 							if (arg == "env")
 								set_options.env[args[argi + 1]] = args[argi + 2];
@@ -2158,7 +2159,8 @@ namespace PrilaBex
 						switch (keyvals[i][j].key)
 						{
 							case "path":
-								if (path.Length > 0)
+								// path is null when the command was not found
+								if (path != null && path.Length > 0)
 									path = path + ";" + (string)(keyvals[i][j].val);
 								else
 									path = (string)(keyvals[i][j].val);
@@ -2377,6 +2379,7 @@ namespace PrilaBex
 							msg.AppendFormat("\r\n{0}={1}", str, e.Data[str]);
 						}
 						Console.WriteLine(msg.ToString());
+						mpiexec_exit_code = -1;
 					}
 					return;
 				}
@@ -2399,8 +2402,11 @@ namespace PrilaBex
 					Console.Out.Flush();
 				}
 			}
-			catch
-			{ }
+			catch (Exception e)
+			{
+				Console.WriteLine("ERROR: {0}", e.Message);
+				mpiexec_exit_code = -1;
+			}
 		}
 		/// <summary>
 		/// A placeholder node only carries the credential chosen by GetStoreAndCredential.
@@ -2416,8 +2422,8 @@ namespace PrilaBex
 				mpiexec_exit_code = result;
 				return;
 			}
-			PrintHostVersion(hostname, dummy_node.credential);
 			mpiexec_exit_code = 0;
+			PrintHostVersion(hostname, dummy_node.credential);
 		}
 		public void PrintVersion()
 		{

@@ -386,8 +386,8 @@ namespace PrilaBex
 					return;
 				}
 				// The first matching description wins, in table order. "localonly" is listed as
-				// INT before BOOLEAN, so it always parses as INT, and "-localonly" then needs a
-				// number after it.
+				// INT before BOOLEAN, so it parses as INT; ParseCommandLine turns it into the flag
+				// when no number follows.
 				foreach (ArgDescription def in arg_descriptions)
 				{
 					foreach (string n in def.name)
@@ -402,6 +402,13 @@ namespace PrilaBex
 									// 0. The slot count also decides how many tokens
 									// ParseCommandLine reads after the name.
 									b = new bool[def.num_values > 0 ? def.num_values : 1];
+									// A flag without a value, such as "-dbg", is set and takes no
+									// token after it.
+									if (val == null && def.num_values == 0)
+									{
+										b[0] = true;
+										first_value_set = true;
+									}
 									if (val != null)
 									{
 										// A BOOLEAN inline value other than "+" or "-", for
@@ -612,6 +619,16 @@ namespace PrilaBex
 			Console.WriteLine("mpiexec -n 1 -host foo master : -n 8 worker");
 		}
 
+		private bool IsFlag(string name)
+		{
+			foreach (ArgDescription def in arg_descriptions)
+			{
+				if (def.type == ArgType.BOOLEAN && Array.IndexOf(def.name, name) >= 0)
+					return true;
+			}
+			return false;
+		}
+
 		/// <summary>
 		/// Splits args into blocks at each ":" that follows a program name; options before a
 		/// program belong to that program's block. Example: "-n 1 a : -n 8 b" gives two blocks,
@@ -622,9 +639,12 @@ namespace PrilaBex
 			this.arg_blocks.Clear();
 			ArgBlock block = new ArgBlock();
 			IEnumerator argpos = args.GetEnumerator();
-			while (argpos.MoveNext())
+			// A token read as a value that turned out not to be one, parsed as the next argument.
+			string pending = null;
+			while (pending != null || argpos.MoveNext())
 			{
-				ArgInstance arg = new ArgInstance((string)argpos.Current, this.arg_descriptions);
+				ArgInstance arg = new ArgInstance(pending != null ? pending : (string)argpos.Current, this.arg_descriptions);
+				pending = null;
 				if (arg.type != ArgType.NOT_ARG)
 				{ // command line args for MPIEXEC
 					switch (arg.type)
@@ -648,9 +668,8 @@ namespace PrilaBex
 									{
 										// Only "true" or "+" sets the slot; any other token, such
 										// as "1" or "yes", sets it false. BOOLEAN options built
-										// with a type have num_values 0, but the instance still
-										// has one slot, so "-dbg" swallows the following token as
-										// its value.
+										// with a type have num_values 0 and are set by their name
+										// alone, so "-dbg" takes no token.
 										if ((string) argpos.Current == "true" || (string) argpos.Current == "+")
 										    arg.b[i] = true;
 										else
@@ -670,9 +689,20 @@ namespace PrilaBex
 								for (int i=start; i<arg.n.Length; i++)
 								{
 									// Convert.ToInt32 throws on a non-numeric token, which ends
-									// the parse.
+									// the parse, unless the option is also a flag ("-localonly
+									// prog"): then it is the flag and the token is parsed next.
 									if (argpos.MoveNext())
+									{
+										int value;
+										if (IsFlag(arg.name) && !Int32.TryParse((string) argpos.Current, out value))
+										{
+											arg.type = ArgType.BOOLEAN;
+											arg.b = new bool[] { true };
+											pending = (string) argpos.Current;
+											break;
+										}
 										arg.n[i] = Convert.ToInt32((string) argpos.Current);
+									}
 								}
 							}
 							break;

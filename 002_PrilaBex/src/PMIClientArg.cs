@@ -7,6 +7,7 @@ namespace PrilaBex
         volatile bool _connected;
         TcpListener _listener;
         PMI _pmi;
+        string _host;
 
         public bool connected
         {
@@ -24,6 +25,15 @@ namespace PrilaBex
         {
             get { return _pmi; }
             set { _pmi = value; }
+        }
+
+        /// <summary>
+        /// The host the process is launched on: only it may connect to the listener.
+        /// </summary>
+        public string host
+        {
+            get { return _host; }
+            set { _host = value; }
         }
     }
 }

@@ -409,9 +409,8 @@ namespace PrilaBex
             XmlTextWriter xwriter = new XmlTextWriter(stream, Encoding.UTF8);
             this.CreatePMIXml(xwriter);
             xwriter.Close();
-            // GetBuffer hands back the stream's internal array without copying. Its length is the
-            // stream's capacity, which can be larger than the number of bytes written.
-            byte[] buffer = stream.GetBuffer();
+            // ToArray copies only the bytes written, not the rest of the stream's capacity.
+            byte[] buffer = stream.ToArray();
             return buffer;
         }
 

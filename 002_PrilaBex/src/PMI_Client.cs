@@ -57,8 +57,8 @@ namespace PrilaBex
             _value_length_max	= -1;
             _initialized	= false;
             _spawned	= false;
-            // This Mpiexec is separate from singleton_pmi.mpiexec. Abort and the error output use
-            // this one, while pmiFinalize waits on the singleton one when it exists.
+            // This Mpiexec is separate from singleton_pmi.mpiexec. Abort's report and the error
+            // output use this one, while pmiFinalize waits on the singleton one when it exists.
             _mpiexec	= new Mpiexec();
         }
 
@@ -617,9 +617,10 @@ namespace PrilaBex
             if (singleton)
             {
                 // Standalone abort kills and waits for every process group this process launched
-                // before writing the report. It then exits the whole process with exit_code, so
-                // the return after it is never reached.
-                foreach (ProcessGroup group in _mpiexec.process_groups)
+                // (Spawn_multiple starts them on singleton_pmi.mpiexec) before writing the report.
+                // It then exits the whole process with exit_code, so the return after it is never
+                // reached. A group is removed from the list when it exits, so a copy is walked.
+                foreach (ProcessGroup group in singleton_pmi.mpiexec.process_groups.ToArray())
                 {
                     group.Kill();
                     group.WaitForGroupExit();

@@ -100,8 +100,12 @@ namespace PrilaBex
             // plaintext is never longer than ciphertext.
             byte[] plainTextBytes = new byte[cipherTextBytes.Length];
 
-            // Decrypting data and get the count of plain text bytes.
-            int decryptedByteCount = crypto_stream.Read(plainTextBytes, 0, plainTextBytes.Length);
+            // Decrypting data and get the count of plain text bytes; a Read may return only part
+            // of it, so reading goes on until the stream ends.
+            int decryptedByteCount = 0;
+            int count;
+            while ((count = crypto_stream.Read(plainTextBytes, decryptedByteCount, plainTextBytes.Length - decryptedByteCount)) > 0)
+                decryptedByteCount += count;
 
             // Close both streams.
             memory_stream.Close();

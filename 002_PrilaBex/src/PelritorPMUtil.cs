@@ -103,11 +103,22 @@ namespace PrilaBex
             }
             if(!success)
             {
+                // a manager that started is not left running
+                try { p.Kill(); } catch {}
                 throw new Exception(err_msg);
             }
             // Throws if the first line is not a number, or if the process closed output without
-            // writing one.
-            int port = Convert.ToInt32(account_info);
+            // writing one (null), and then ends the process.
+            int port;
+            try
+            {
+                port = Int32.Parse(account_info);
+            }
+            catch
+            {
+                try { p.Kill(); } catch {}
+                throw;
+            }
             // Both redirected streams must be drained or the child can stall once a pipe fills.
             DumpOutputThread output_thr = new DumpOutputThread(mpiexec, p.StandardOutput);
             ThreadStart output_ts = new ThreadStart(output_thr.Run);

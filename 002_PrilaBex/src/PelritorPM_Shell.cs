@@ -19,7 +19,8 @@ namespace PrilaBex {
                 // starting the thread, so the order of enqueue and thread start must stay matched.
                 PMIServerArg arg = (PMIServerArg)pmi_queue.Dequeue();
                 listener = arg.listener;
-                client = listener.AcceptTcpClient();
+                // the process runs on this host
+                client = ProcessGroup.AcceptFrom(listener, Dns.GetHostName());
                 client.NoDelay = true;
                 // we only support one connection. PMI has no provisions for disconnecting, so there's no reason to accept again
                 arg.connected = true;
@@ -309,8 +310,8 @@ namespace PrilaBex {
             pmi_arg.listener.Start();
             string host = Dns.GetHostName();
             string port = ((IPEndPoint)pmi_arg.listener.LocalEndpoint).Port.ToString();
-            process.StartInfo.EnvironmentVariables.Add("PMI_WHOST", host);
-            process.StartInfo.EnvironmentVariables.Add("PMI_WPORT", port);
+            process.StartInfo.EnvironmentVariables["PMI_WHOST"] = host;
+            process.StartInfo.EnvironmentVariables["PMI_WPORT"] = port;
             Console.WriteLine("adding PMI_WHOST={0}, PMI_WPORT={1}", host, port);
             
             pmi_queue.Enqueue(pmi_arg);
@@ -566,12 +567,10 @@ namespace PrilaBex {
                 try {
                 StreamWriter writer = new StreamWriter(depends1);
                 BinaryWriter bwriter = new BinaryWriter(writer.BaseStream);
-                bwriter.Write(depends_buf1);
-                bwriter.Close();
+                try { bwriter.Write(depends_buf1); } finally { bwriter.Close(); }
                 writer = new StreamWriter(depends2);
                 bwriter = new BinaryWriter(writer.BaseStream);
-                bwriter.Write(depends_buf2);
-                bwriter.Close();
+                try { bwriter.Write(depends_buf2); } finally { bwriter.Close(); }
                 bwriter = null;
                 writer = null;
 
@@ -600,7 +599,7 @@ namespace PrilaBex {
                         Thread.Sleep(1);
                     }
                 }
-                } finally { mutex.ReleaseMutex(); }
+                } finally { mutex.ReleaseMutex(); mutex.Close(); }
 
 		        exe_dir = Path.GetDirectoryName(exe);
 
@@ -688,6 +687,7 @@ namespace PrilaBex {
             
             info.missing_dlls="";
             DriveMapping map = MapDrives(msg);
+            try {
             System.Text.StringBuilder arg_string = new System.Text.StringBuilder();
             if (msg.args != null) {
                 foreach(string arg in msg.args) {
@@ -749,8 +749,11 @@ namespace PrilaBex {
 				info.bad_wdir="";
             }
 
-            map.UnmapDrives();
             return(info);
+            } finally {
+                // also when a check throws
+                map.UnmapDrives();
+            }
         }
     }
 }

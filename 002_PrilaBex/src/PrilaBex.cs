@@ -342,10 +342,13 @@ namespace PrilaBex {
 			// The event is reset before draining, so input enqueued while the loop runs sets it
 			// again and is not missed.
 			_input_queue_event.Reset();
-			// Being woken with an empty queue is the stop signal: Stop clears the queue and then
-			// sets the event.
+			// Being woken with an empty queue after Stop is the stop signal: Stop clears the
+			// queue and then sets the event. Otherwise the wake was for input already sent.
 			if (_input_queue.Count == 0) {
-			    return;
+			    if (_stopping) {
+				return;
+			    }
+			    continue;
 			}
 			while (_input_queue.Count > 0) {
 			    object o = _input_queue.Dequeue();
@@ -430,6 +433,7 @@ namespace PrilaBex {
 
 	public void Start() {
 	    Stop();
+	    _stopping = false;
 	    _input_queue = Queue.Synchronized(new Queue());
 	    _input_queue_event = new ManualResetEvent(false);
 	    ThreadStart ts = new ThreadStart(this.input_thread_fn);
@@ -455,6 +459,7 @@ namespace PrilaBex {
 	    try {
 		if (_thread != null) {
 		    if (_input_queue != null) {
+			_stopping = true;
 			_input_queue.Clear();
 			_input_queue_event.Set();
 			// The queue thread gets five seconds to exit on its own before it is aborted. A reader
@@ -475,6 +480,7 @@ namespace PrilaBex {
 
 	private Queue _input_queue;
 	private ManualResetEvent _input_queue_event;
+	private volatile bool _stopping;
 	private TextReader _stream;
 	private ArrayList _clients;
 	private Thread _thread;
@@ -486,12 +492,21 @@ namespace PrilaBex {
 	    }
 	}
 
+	// The input thread enumerates _clients without a lock, so the list is replaced, not changed.
 	public void AddClient(ClientSession client) {
-	    _clients.Add(client);
+	    lock(this) {
+		ArrayList clients = new ArrayList(_clients);
+		clients.Add(client);
+		_clients = clients;
+	    }
 	}
 
 	public void RemoveClient(ClientSession client) {
-	    _clients.Remove(client);
+	    lock(this) {
+		ArrayList clients = new ArrayList(_clients);
+		clients.Remove(client);
+		_clients = clients;
+	    }
 	}
     }
 
@@ -731,7 +746,11 @@ namespace PrilaBex {
 		if (kvs_data == null) {
 		    throw new Exception("Invalid KVS name");
 		}
-		kvs_data.Put(key, val);
+		// The domain space is shared by every PMI, so the space itself is locked, as
+		// Publish_name does.
+		lock(kvs_data) {
+		    kvs_data.Put(key, val);
+		}
 	    }
 	}
 

@@ -372,12 +372,29 @@ namespace PrilaBex
 			}
         }
 
+        /// <summary>
+        /// Accepts the first connection that comes from host, the host the process was launched
+        /// on, or from this machine's loopback; a connection from anywhere else is closed.
+        /// </summary>
+        internal static TcpClient AcceptFrom(TcpListener listener, string host)
+        {
+            System.Net.IPAddress[] addresses = System.Net.Dns.GetHostAddresses(host);
+            while (true)
+            {
+                TcpClient client = listener.AcceptTcpClient();
+                System.Net.IPAddress peer = ((System.Net.IPEndPoint)client.Client.RemoteEndPoint).Address;
+                if (System.Net.IPAddress.IsLoopback(peer) || Array.IndexOf(addresses, peer) >= 0)
+                    return client;
+                client.Close();
+            }
+        }
+
         void pmi_thread_fn()
         {
+            TcpClient client = null;
             try
             {
                 TcpListener listener;
-                TcpClient client;
                 SmpdPmi smpd_pmi;
                 string name;
                 string key;
@@ -395,7 +412,7 @@ namespace PrilaBex
 
                 try
                 {
-                    client = listener.AcceptTcpClient();
+                    client = AcceptFrom(listener, arg.host);
                 }
                 catch
                 {
@@ -613,6 +630,13 @@ namespace PrilaBex
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                // The process sees the end of the connection whether it ended, sent done or sent
+                // a command that failed here.
+                if (client != null)
+                    client.Close();
             }
         }
 
@@ -992,7 +1016,11 @@ namespace PrilaBex
                     }
                     start_error = sb.ToString();
                 }
-                client_list.Add(session);
+                // the threads of the group add at the same time
+                lock(client_list)
+                {
+                    client_list.Add(session);
+                }
 
                 bool ready = false;
                 lock(typeof(ProcessGroup))
@@ -1073,6 +1101,7 @@ namespace PrilaBex
                 arg = new PMIClientArg();
                 arg.pmi = pmi;
                 arg.listener = listener;
+                arg.host = mpiexec.global_options.localonly || mynode.launch_local ? System.Net.Dns.GetHostName() : mynode.hostname;
                 arg.connected = false;
                 pmi_queue.Enqueue(arg);
                 ThreadStart pmi_thread_start = new ThreadStart(pmi_thread_fn);
@@ -1399,13 +1428,12 @@ namespace PrilaBex
             if (nodes == null)
                 return true;
 
-            mpiexec.TotalNumProcs += ((LaunchNode)nodes[0]).nproc;
-
             threads = new ArrayList();
 
             num_connecting = nodes.Count;
             if (nodes.Count > 0)
             {
+                mpiexec.TotalNumProcs += ((LaunchNode)nodes[0]).nproc;
                 pmi.nproc = ((LaunchNode)nodes[0]).nproc;
                 exit_info = new ExitInfo[((LaunchNode)nodes[0]).nproc];
             }

@@ -39,7 +39,7 @@ namespace PrilaBex
       return true;
 		}
 
-    public static void SetAutoAcceptPublicKeys(bool setting)
+    public static bool SetAutoAcceptPublicKeys(bool setting)
     {
       try
       {
@@ -49,12 +49,13 @@ namespace PrilaBex
         {
           sub_key.SetValue("auto_accept_public_keys",setting);
           sub_key.Close();
+          return true;
         }
       }
       catch (Exception)
       {
       }
-      return;
+      return false;
     }
 
     public static SecurityKeys GetPublicKey(String key_hash)
@@ -379,6 +380,7 @@ namespace PrilaBex
           result = PelritorLP.DriveMapping.UnMapDrive(drive_letter);
 	  if (result == NO_ERROR)
 	    {
+            mappings.Remove (mapping);
 	    }
 	  else
 	    {
@@ -391,7 +393,8 @@ namespace PrilaBex
 
     public void UnmapDrives ()
       {
-      foreach (SavedMapping mapping in mappings)
+      // UnMapDrive removes each mapping from the list, so a copy is walked.
+      foreach (SavedMapping mapping in mappings.ToArray ())
         {
         UnMapDrive (mapping.drive_letter);
         }

@@ -787,8 +787,8 @@ namespace PrilaBex
                                 this.private_key = this.rsa.ToXmlString(true);
                                 if (encrypted)
                                 {
-                                    // Re-encrypted after loading so a later save writes the
-                                    // encrypted form again.
+                                    // Re-encrypted after loading, as CreateKeys does; a save
+                                    // encrypts again with the settings it finds.
                                     this.encrypted_private_key = EncryptPrivateKey(this.private_key);
                                 }
                             }
@@ -873,6 +873,9 @@ namespace PrilaBex
                     {
                         writer.WriteAttributeString("method", "symmetric");
                     }
+                    // Encrypted again with the method and password set now, which may have
+                    // changed since the key was loaded or created.
+                    this.encrypted_private_key = EncryptPrivateKey(this.private_key);
                     writer.WriteString(this.encrypted_private_key);
                     writer.WriteEndElement();
                 }

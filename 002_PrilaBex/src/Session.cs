@@ -93,7 +93,7 @@ namespace PrilaBex
             return Message.FromBuffer(buffer);
         }
 
-        internal void Close()
+        public void Close()
         {
             try
             {

@@ -70,7 +70,7 @@ public class VersionMessage:Message {
         XmlTextWriter xwriter = new XmlTextWriter(mstream, System.Text.Encoding.UTF8);
         CreateVersionXml(xwriter);
         xwriter.Close();
-        return mstream.GetBuffer();
+        return mstream.ToArray();
     }
     
     public void FromXmlBuffer(byte[] buffer) {
@@ -160,7 +160,7 @@ public class ImpersonationMessage:Message {
         XmlTextWriter xwriter = new XmlTextWriter(mstream, System.Text.Encoding.UTF8);
         CreateImpersonationXml(xwriter);
         xwriter.Close();
-        return mstream.GetBuffer();
+        return mstream.ToArray();
     }
     
     public void FromXmlBuffer(byte[] buffer) {
@@ -253,7 +253,7 @@ public class ReconnectRequestMessage:Message {
         XmlTextWriter xwriter = new XmlTextWriter(mstream, System.Text.Encoding.UTF8);
         CreateReconnectRequestXml(xwriter);
         xwriter.Close();
-        return mstream.GetBuffer();
+        return mstream.ToArray();
     }
     
     public void FromXmlBuffer(byte[] buffer) {
@@ -323,7 +323,7 @@ public class LaunchMessage:Message {
         XmlTextWriter xwriter = new XmlTextWriter(mstream, System.Text.Encoding.UTF8);
         CreateLaunchXml(xwriter);
         xwriter.Close();
-        return mstream.GetBuffer();
+        return mstream.ToArray();
     }
     
     public void FromXmlBuffer(byte[] buffer) {
@@ -457,7 +457,7 @@ public class QuitMessage:Message {
         XmlTextWriter xwriter = new XmlTextWriter(mstream, System.Text.Encoding.UTF8);
         CreateQuitXml(xwriter);
         xwriter.Close();
-        return mstream.GetBuffer();
+        return mstream.ToArray();
     }
     
     public void FromXmlBuffer(byte[] buffer) {
@@ -499,7 +499,7 @@ public class AbortProcessMessage:Message {
         XmlTextWriter xwriter = new XmlTextWriter(mstream, System.Text.Encoding.UTF8);
         CreateAbortProcessXml(xwriter);
         xwriter.Close();
-        return mstream.GetBuffer();
+        return mstream.ToArray();
     }
     
     public void FromXmlBuffer(byte[] buffer) {
@@ -542,7 +542,7 @@ public class ChallengeMessage:Message {
         XmlTextWriter xwriter = new XmlTextWriter(mstream, System.Text.Encoding.UTF8);
         CreateChallengeXml(xwriter);
         xwriter.Close();
-        return mstream.GetBuffer();
+        return mstream.ToArray();
     }
     
     public void FromXmlBuffer(byte[] buffer) {
@@ -588,7 +588,7 @@ public class ResponseMessage:Message {
         XmlTextWriter xwriter = new XmlTextWriter(mstream, System.Text.Encoding.UTF8);
         CreateResponseXml(xwriter);
         xwriter.Close();
-        return mstream.GetBuffer();
+        return mstream.ToArray();
     }
     
     public void FromXmlBuffer(byte[] buffer) {
@@ -635,7 +635,7 @@ public class ProcessExitMessage:Message {
         XmlTextWriter xwriter = new XmlTextWriter(mstream, System.Text.Encoding.UTF8);
         CreateProcessExitXml(xwriter);
         xwriter.Close();
-        return mstream.GetBuffer();
+        return mstream.ToArray();
     }
     
     public void FromXmlBuffer(byte[] buffer) {
@@ -695,7 +695,7 @@ public class InputOutputMessage:Message {
         XmlTextWriter xwriter = new XmlTextWriter(mstream, System.Text.Encoding.UTF8);
         CreateInputOutputXml(xwriter);
         xwriter.Close();
-        return mstream.GetBuffer();
+        return mstream.ToArray();
     }
     
     public void FromXmlBuffer(byte[] buffer) {
@@ -775,7 +775,7 @@ public class ResultMessage:Message {
         XmlTextWriter xwriter = new XmlTextWriter(mstream, System.Text.Encoding.UTF8);
         CreateResultXml(xwriter);
         xwriter.Close();
-        return mstream.GetBuffer();
+        return mstream.ToArray();
     }
     
     public void FromXmlBuffer(byte[] buffer) {

@@ -1151,9 +1151,9 @@ namespace TalteTo
                             // starts scanning here instead of at zero.
                             valid_start = i; // As of i-1 all the entries have been filled in.
                             all_done_flag = false;
-                            // If the clique string cannot be parsed, the entry stays -1 and the
-                            // outer loop comes back to the same index, so the loop only ends once
-                            // every entry is filled.
+                            // A node whose clique cannot be parsed, or does not hold its own
+                            // rank, is a component of its own, so every pass fills this entry.
+                            connected_component[i] = i;
                             int[] ints = ProcessGroup.ParseCliqueInts(((LaunchNode)launch_nodes[i]).clique);
                             if (ints == null)
                             {

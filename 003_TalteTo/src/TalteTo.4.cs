@@ -26,13 +26,14 @@ namespace TalteTo
                             current_input.Remove(current_input.Length - 1, 1);
                         }
                     } break;
-                // Enter sends the buffered line as "\r\n" and starts a new buffer; this assumes a
-                // job is running, since mpiexec is used here without a null check.
+                // Enter sends the buffered line as "\r\n" and starts a new buffer; with no job
+                // running the line is dropped, as a paste is.
                 case '\r':
                     {
                         current_input.Append(e.KeyChar);
                         current_input.Append('\n');
-                        mpiexec.input.EnqueueInput(current_input.ToString());
+                        if (mpiexec != null)
+                            mpiexec.input.EnqueueInput(current_input.ToString());
                         current_input = new StringBuilder();
                     } break;
                 // Character 22 is the Ctrl+V code. Pasted text is buffered, and if it holds a line
@@ -131,10 +132,9 @@ namespace TalteTo
                 if (!found)
                     domain_comboBox.Items.Add(current_server);
 
-                // The index i counts browser results, not combo box entries; it matches the combo
-                // box index only when no entry before it was skipped or already present.
+                // The combo box entry of the local domain, found ignoring case as above.
                 if (current_server.ToLower() == local_server.ToLower())
-                    local_server_index = i;
+                    local_server_index = domain_comboBox.FindStringExact(current_server);
             }
             // If the local domain was not found during browsing it is added, so there is always a
             // selection.
@@ -376,15 +376,28 @@ namespace TalteTo
                 return null;
             }
 
-            // The order is fixed: request info, read the reply, send quit, read its reply. The
-            // reply is cast straight to HostInfoMessage, so any other message type throws to the
-            // caller.
-            InfoRequestMessage info_request = new InfoRequestMessage("host_info");
-            s.SendMessage(info_request);
-            HostInfoMessage message = (HostInfoMessage)s.NextMessage();
-            QuitMessage quit_request = new QuitMessage();
-            s.SendMessage(quit_request);
-            s.NextMessage();
+            // The order is fixed: request info, read the reply, send quit, read its reply. A
+            // reply of another type, or a dropped connection, is shown like a failed connect.
+            HostInfoMessage message;
+            QuitMessage quit_request;
+            try
+            {
+                InfoRequestMessage info_request = new InfoRequestMessage("host_info");
+                s.SendMessage(info_request);
+                message = (HostInfoMessage)s.NextMessage();
+                quit_request = new QuitMessage();
+                s.SendMessage(quit_request);
+                s.NextMessage();
+            }
+            catch (Exception e)
+            {
+                s.Close();
+                if (bPrintErrors)
+                {
+                    hostinfo_richTextBox.Text = e.Message;
+                }
+                return null;
+            }
 
             // A second quit is sent with failures ignored, so it cannot turn a successful info
             // read into an error.
@@ -519,8 +532,12 @@ namespace TalteTo
                     else if (item.ImageIndex == 2) // Valid host
                     {
                         HostInfo info = GetHostInfo(item.Text, true);
-                        SetSubItems(item, info);
-                        item.Tag = info;
+                        // On a failure the message stays in the detail box.
+                        if (info != null)
+                        {
+                            SetSubItems(item, info);
+                            item.Tag = info;
+                        }
                     }
                     else if (item.ImageIndex == 4) // mismatched version
                     {
@@ -893,10 +910,11 @@ namespace TalteTo
             long maxspeed = 0;
             foreach (string speed in info.NicSpeeds.Split(' '))
             {
-                // A non-numeric speed throws here, unlike the detail text, which skips it; the
-                // gigabit flag is set at 1,000,000,000 or more.
-                long candidate = Convert.ToInt64(speed);
-                maxspeed = candidate > maxspeed ? candidate : maxspeed;
+                // A non-numeric or empty speed is skipped, as in the detail text; the gigabit
+                // flag is set at 1,000,000,000 or more.
+                long candidate;
+                if (long.TryParse(speed, out candidate))
+                    maxspeed = candidate > maxspeed ? candidate : maxspeed;
             }
             if (maxspeed >= 1000000000) // Gigabit
                 item.SubItems[6].Text = "yes";

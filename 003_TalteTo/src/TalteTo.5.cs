@@ -394,12 +394,12 @@ namespace TalteTo
                 if (verified_node != null) {
                     switch (verified_node.state) {
                         case VerifiedNode.VerificationState.GOOD:
-                            SolidBrush ok_brush = new SolidBrush(Color.FromArgb(200, 255, 200));
-                            e.Graphics.FillRectangle(ok_brush, e.Bounds);
+                            using (SolidBrush ok_brush = new SolidBrush(Color.FromArgb(200, 255, 200)))
+                                e.Graphics.FillRectangle(ok_brush, e.Bounds);
                             break;
                         case VerifiedNode.VerificationState.OK:
-                            SolidBrush warn_brush = new SolidBrush(Color.FromArgb(204, 204, 51));
-                            e.Graphics.FillRectangle(warn_brush, e.Bounds); 
+                            using (SolidBrush warn_brush = new SolidBrush(Color.FromArgb(204, 204, 51)))
+                                e.Graphics.FillRectangle(warn_brush, e.Bounds); 
                             break;
                         case VerifiedNode.VerificationState.BAD:
                             e.Graphics.FillRectangle(Brushes.Red, e.Bounds);
@@ -418,7 +418,7 @@ namespace TalteTo
 
             //Text
             Font font = verified_hosts_listBox.Font;
-            Brush brush = new SolidBrush(Color.Black);
+            Brush brush = Brushes.Black;
             string text;
             if (verified_node != null) {
                 if (verify_mpiexec.global_options.localonly || verified_node.node.launch_local) {

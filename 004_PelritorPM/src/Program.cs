@@ -31,13 +31,13 @@ namespace PelritorPM
 		if (args.Length > 0 && args[0] == "/public_key")
 		{
            	    PelritorPM manager = new PelritorPM();
-		    if (args.Length > 1)
+		    if (args.Length > 2)
 		    {
 		        manager.RunManager(args[1], args[2]);
 		    }
 		    else
 		    {
- 		        // Without handle arguments, one line of stdin holds Base64 of UTF-16 text, for
+ 		        // Without both handle arguments, one line of stdin holds Base64 of UTF-16 text, for
  		        // example "QQA=" gives "A".
  		        string public_key_string = Encoding.Unicode.GetString(Convert.FromBase64String(
 			    Console.In.ReadLine().Trim()));

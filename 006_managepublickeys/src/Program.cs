@@ -275,25 +275,30 @@ namespace manage_public_keys
                 // Matching is case-insensitive and ignores surrounding whitespace, so " ON "
                 // counts as true. Any unrecognized value leaves the setting unchanged.
                 string value = args[1].Trim().ToLower();
+                bool saved = true;
                 if ((value == "true") ||
                     (value == "1") ||
                     (value == "on") ||
                     (value == "+"))
                 {
-                    // No confirmation is printed for either setting, and the return value, if any,
-                    // is not checked.
-                    PublicKeyStore.SetAutoAcceptPublicKeys(true);
+                    // No confirmation is printed for either setting; a failure is.
+                    saved = PublicKeyStore.SetAutoAcceptPublicKeys(true);
                 }
                 else if ((value == "false") ||
                          (value == "0") ||
                          (value == "off") ||
                          (value == "-"))
                 {
-                    PublicKeyStore.SetAutoAcceptPublicKeys(false);
+                    saved = PublicKeyStore.SetAutoAcceptPublicKeys(false);
                 }
                 else
                 {
                     Console.WriteLine("Invalid option after the auto_keys flag: {0}", args[1]);
+                }
+                if (!saved)
+                {
+                    Console.WriteLine("Unable to save the auto_keys setting.");
+                    Console.WriteLine("You may need administrator privileges to change it.");
                 }
             }
         }

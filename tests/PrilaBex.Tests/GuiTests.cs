@@ -82,6 +82,7 @@ namespace PrilaBex.Tests
             using (UserHome home = UserHome.WithStore())
             using (Gui gui = Job(home, "/bin/sh -c \"echo ready; read line; echo got $line\"", 1))
             {
+                gui.Type("before the job\r");
                 gui.Call("execute_button_Click");
                 gui.WaitFor("output_richTextBox", "Text", "ready", 60);
                 gui.Type("hello\r");

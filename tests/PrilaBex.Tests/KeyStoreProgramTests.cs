@@ -66,6 +66,10 @@ namespace PrilaBex.Tests
                 Assert.Contains("No public keys", home.Run("manage_public_keys.exe", "/list"));
                 home.Run("manage_public_keys.exe", "/auto_keys false");
                 Assert.Contains("false", File.ReadAllText(Directory.GetFiles(Path.Combine(home.Dir, "machine"), "values.xml", SearchOption.AllDirectories)[0]).ToLower());
+                // a machine registry that can't be written
+                Directory.Move(Path.Combine(home.Dir, "machine"), Path.Combine(home.Dir, "machine.saved"));
+                File.WriteAllText(Path.Combine(home.Dir, "machine"), "");
+                Assert.Contains("Unable to save the auto_keys setting.", home.Run("manage_public_keys.exe", "/auto_keys true"));
                 Assert.Contains("Usage:", home.Run("manage_public_keys.exe", "/remove"));
             }
         }

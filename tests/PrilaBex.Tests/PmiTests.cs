@@ -13,7 +13,9 @@ namespace PrilaBex.Tests
         // What a rank does is chosen by its first argument:
         //  smpd [prog]: the smpd PMI wire on PMI_HOST/PMI_PORT (init, dbput, barrier, dbget,
         //    finalize, done); rank 0 of the first job also spawns 2 ranks of prog (default itself).
-        //  spawn [prog]: PMI_Client; rank 0 spawns 2 ranks of prog (default itself); spawnees print.
+        //  spawn [prog [path]]: PMI_Client; rank 0 spawns 2 ranks of prog (default itself), with
+        //    path as the spawn's path key; spawnees print.
+        //  singleton: started without mpiexec, spawns a sleep on this host, then aborts.
         //  abort: rank 1 aborts the job.  nofinalize: rank 1 exits without PMI_Finalize.
         //  queues: answers the launcher's queues and history requests on its active session.
         //  gui ARGS: the launcher as the GUI runs it, its Show Messages button pressed until the end.
@@ -55,7 +57,15 @@ class PmiModes
         else if (args[0] == ""spawn"" && rank == 0)
         {
             string[] errors = new string[2];
-            pmi.Spawn_multiple(new string[] { prog }, new string[][] { new string[] { ""spawn"" } }, new int[] { 2 }, null, null, errors, false);
+            PMI_Keyval[][] keyvals = null;
+            if (args.Length > 2)
+            {
+                PMI_Keyval path = new PMI_Keyval();
+                path.key = ""path"";
+                path.val = args[2];
+                keyvals = new PMI_Keyval[][] { new PMI_Keyval[] { path } };
+            }
+            pmi.Spawn_multiple(new string[] { prog }, new string[][] { new string[] { ""spawn"" } }, new int[] { 2 }, keyvals, null, errors, false);
             for (int i = 0; i < 2; i++)
                 Console.WriteLine(""spawn error {0}: {1}"", i, errors[i] ?? ""none"");
         }
@@ -66,6 +76,14 @@ class PmiModes
         }
         if (args[0] == ""nofinalize"" && rank == 1)
             return 0;
+        if (args[0] == ""singleton"")
+        {
+            PMI_Keyval local = new PMI_Keyval();
+            local.key = ""localonly"";
+            local.val = ""yes"";
+            pmi.Spawn_multiple(new string[] { ""/bin/sleep"" }, new string[][] { new string[] { ""47.25"" } }, new int[] { 1 }, new PMI_Keyval[][] { new PMI_Keyval[] { local } }, null, new string[1], false);
+            pmi.Abort(5, ""gave up"");
+        }
         if (args[0] == ""abort"" || args[0] == ""nofinalize"")
             Thread.Sleep(30000);
         if (args[0] == ""queues"")
@@ -222,6 +240,22 @@ class PmiModes
         }
 
         /// <summary>
+        /// A program started on its own spawns with the account of the store (none is asked for).
+        /// </summary>
+        [Fact]
+        public void SingletonAbortEndsTheRanksItSpawned()
+        {
+            using (UserHome home = Home())
+            {
+                home.AddAccount();
+                Assert.Contains("0: localhost: 5: gave up", home.Run("mono", "app/prog.exe singleton", seconds: 40, exe_path: true));
+                Assert.Equal(5, home.ExitCode);
+                home.Run("/usr/bin/pgrep", "-f \"sleep 47.25\"", exe_path: true);
+                Assert.Equal(1, home.ExitCode); // none left
+            }
+        }
+
+        /// <summary>
         /// Each spawnee rank's start error comes back: in the errors of Spawn_multiple (PMI_Client),
         /// and on the smpd wire as a failed result with the launcher printing each rank's error.
         /// </summary>
@@ -232,6 +266,9 @@ class PmiModes
             {
                 string output = Mpiexec(home, "spawn no_such_program_here", 1);
                 Assert.Contains("spawn error 0: launch failed:", output);
+                Assert.Contains("spawn error 1: launch failed:", output);
+                // with a path key for the spawn
+                output = Mpiexec(home, "spawn no_such_program_here /tmp", 1);
                 Assert.Contains("spawn error 1: launch failed:", output);
                 output = Mpiexec(home, "smpd no_such_program_here", 2);
                 Assert.Contains("cmd_tag=5 result=FAIL", output);

@@ -58,6 +58,9 @@ namespace PrilaBex.Tests
             {
                 Assert.Contains("home=/tmp", home.Run("mpiexec.exe", "-localonly 1 -env HOME /tmp " + Path.Combine(home.Dir, "prog.sh"), seconds: 30));
                 Assert.Equal(0, home.ExitCode);
+                // the manager's own PMI_WHOST, as in a job started from a rank of another job
+                Assert.Contains("home=", home.Run("/usr/bin/env", "PMI_WHOST=elsewhere mono " + Path.Combine(UserHome.Bin, "mpiexec.exe") + " -localonly 1 " + Path.Combine(home.Dir, "prog.sh"), seconds: 30, exe_path: true));
+                Assert.Equal(0, home.ExitCode);
             }
         }
 

@@ -16,16 +16,14 @@ namespace PrilaBex.Tests
         const string RankScript = "#!/bin/sh\necho \"rank=$PMI_RANK\"\n";
 
         /// <summary>
-        /// A home with a registry store, prog.sh and, with account, the account acct in the store,
-        /// added through CredentialStore.AddCredential in a process of that home (in this process
-        /// the store would record its location in the test runner's own registry).
+        /// A home with a registry store, prog.sh and, with account, the account acct in the store.
         /// </summary>
         static UserHome Home(bool account = false)
         {
             UserHome home = UserHome.WithStore(RankScript);
             File.WriteAllText(Path.Combine(home.Dir, "pwd.txt"), "acct\npw\n");
             if (account)
-                home.Run("/usr/bin/csharp", "-r:" + Path.Combine(UserHome.Bin, "PrilaBex.dll") + " -e \"var s = new PrilaBex.CredentialStore(\\\"\\\"); var c = new PrilaBex.SecureCredential(s.Keys); c.Account = \\\"acct\\\"; c.Password = \\\"pw\\\"; s.AddCredential(c);\"", exe_path: true);
+                home.AddAccount();
             return home;
         }
 
@@ -182,6 +180,7 @@ namespace PrilaBex.Tests
             using (UserHome home = Home(true))
             {
                 Assert.StartsWith("ERROR: ", home.Run("mpiexec.exe", "-version localhost", seconds: 30));
+                Assert.Equal(255, home.ExitCode);
                 WithManager(home, () => Assert.Equal(Session.Version, home.Run("mpiexec.exe", "-version localhost", seconds: 30).Trim()));
             }
         }

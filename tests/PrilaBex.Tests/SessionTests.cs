@@ -45,6 +45,9 @@ namespace PrilaBex.Tests
             foreach (Message msg in all)
             {
                 Message back = RoundTrip(msg);
+                // the buffer is the document and nothing after it
+                byte[] buffer = msg.CreateXmlBuffer();
+                Assert.Equal((byte)'>', buffer[buffer.Length - 1]);
                 Assert.Equal(msg.GetType(), back.GetType());
                 Assert.Equal(msg.MessageType, back.MessageType);
             }

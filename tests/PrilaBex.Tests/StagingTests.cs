@@ -75,7 +75,7 @@ namespace PrilaBex.Tests
         }
 
         [Fact]
-        public void MissingSourceStopsTheJob()
+        public void MissingSourceOrRelativeDestinationStopsTheJob()
         {
             using (UserHome home = new UserHome())
             {
@@ -84,6 +84,10 @@ namespace PrilaBex.Tests
                 Assert.Contains("The specified directory does not exist: " + src, output);
                 Assert.DoesNotContain("ran", output);
                 Assert.Equal(255, home.ExitCode); // -1
+                output = Job(home, Source(home), "./dest", "");
+                Assert.Contains("The destination directory must be an absolute path, relative paths are not valid: ./dest", output);
+                Assert.DoesNotContain("ran", output);
+                Assert.Equal(255, home.ExitCode);
             }
         }
 

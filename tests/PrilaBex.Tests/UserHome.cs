@@ -36,6 +36,16 @@ namespace PrilaBex.Tests
             return home;
         }
 
+        /// <summary>
+        /// Adds the account acct (password pw) to the store, through CredentialStore.AddCredential
+        /// in a process of this home (in the test runner the store would record its location in
+        /// the runner's own registry).
+        /// </summary>
+        public void AddAccount()
+        {
+            Run("/usr/bin/csharp", "-r:" + Path.Combine(UserHome.Bin, "PrilaBex.dll") + " -e \"var s = new PrilaBex.CredentialStore(\\\"\\\"); var c = new PrilaBex.SecureCredential(s.Keys); c.Account = \\\"acct\\\"; c.Password = \\\"pw\\\"; s.AddCredential(c);\"", exe_path: true);
+        }
+
         public string Output;
         public int ExitCode;
 
