@@ -17,7 +17,7 @@ namespace PelritorPM
         /// One static shell shared by every PelritorPM instance in the process, so the service,
         /// console and manager paths all drive the same object.
         /// </summary>
-        public static PelritorPM_Shell dash = new PelritorPM_Shell();
+        public static PelritorPM_Shell shell = new PelritorPM_Shell();
         /// <summary>
         /// /start writes its process id and start time here for /stop, which runs in a process
         /// of its own (a named event would not reach another process under Mono; a process id
@@ -75,16 +75,16 @@ namespace PelritorPM
             // Console run: output stays on the console, and both flags are set before OnStart.
             PelritorPM_Shell.RedirectOutput = false;
             PelritorPM_Shell.DebugMode = true;
-            dash.OnStart(args);
+            shell.OnStart(args);
             Directory.CreateDirectory(Path.GetDirectoryName(pid_file));
             File.WriteAllText(pid_file, string.Format("{0} {1}", Process.GetCurrentProcess().Id, Process.GetCurrentProcess().StartTime.Ticks));
-            dash.WaitForStop();
+            shell.WaitForStop();
         }
 
         // When the service is started
         protected override void OnStart(string[] args)
         {
-            dash.OnStart(args);
+            shell.OnStart(args);
         }
 
         public void OnDebugStop()
@@ -106,7 +106,7 @@ namespace PelritorPM
         // When the service is stopped
         protected override void OnStop()
         {
-            dash.OnStop();
+            shell.OnStop();
         }
 
         internal void RunManager(string public_key)
@@ -126,8 +126,8 @@ namespace PelritorPM
             // Set before OnStart, as the debug flags are, so it is already in place when the shell
             // starts.
             PelritorPM_Shell.IsManager = true;
-            dash.OnStart(args);
-            dash.WaitForStop();
+            shell.OnStart(args);
+            shell.WaitForStop();
         }
 
         internal void RunManager(string read_handle, string write_handle)
@@ -143,8 +143,8 @@ namespace PelritorPM
             }
             string[] args = {read_handle, write_handle};
             PelritorPM_Shell.IsManager = true;
-            dash.OnStart(args);
-            dash.WaitForStop();
+            shell.OnStart(args);
+            shell.WaitForStop();
         }
     }
 }
