@@ -60,9 +60,7 @@ namespace PelritorPM
         /// </summary>
         public int ChangeErrorMode(ErrorModes mode)
         {
-            int oldMode;
-            oldMode = SetErrorMode((int)mode);
-            return oldMode;
+            return SetErrorMode((int)mode);
         }
 
         public PelritorPM()
