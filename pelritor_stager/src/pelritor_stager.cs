@@ -19,7 +19,7 @@ namespace pelritor_stager
     /// changed since the staging, rank 0 writes them into src, and the stagers exit.
     /// /ignore_src: the source rank (rank 0) copies nothing onto itself; without it rank 0 is a
     /// destination too.
-    /// Keys (DECIDED, both ends are this program): for a file set "P" (P = "stage" from rank 0,
+    /// Keys (both ends are this program): for a file set "P" (P = "stage" from rank 0,
     /// "pull<rank>" back from a rank), P_count = number of files, P_name<i> = path relative to the
     /// directory, P_chunks<i> = number of parts, P_<i>_<j> = Base64 of the file's bytes in parts
     /// of at most value_length_max characters; error<rank> = why that rank could not stage.
