@@ -269,20 +269,20 @@ namespace mpiexec
                     Environment.Exit(mpiexec.mpiexec_exit_code);
                 }
 
-                int does_key_exist = 0;
+                int store_result = 0;
                 if (mpiexec.global_options.localonly)
                 {
-                    does_key_exist = mpiexec.GetStore(nodes);
+                    store_result = mpiexec.GetStore(nodes);
                 }
                 else
                 {
-                    does_key_exist = mpiexec.GetStoreAndCredential(nodes);
+                    store_result = mpiexec.GetStoreAndCredential(nodes);
                 }
                 // A non-zero result from store or credential lookup is returned as the launcher's
                 // exit code, and nothing is started.
-                if (does_key_exist != 0)
+                if (store_result != 0)
                 {
-                    return does_key_exist;
+                    return store_result;
                 }
 
                 if (mpiexec.global_options.validate)
