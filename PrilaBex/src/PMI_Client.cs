@@ -489,7 +489,7 @@ namespace PrilaBex
                 if (_id_length_max == -1)
                 {
                     if (singleton)
-                        _id_length_max = 100;
+                        _id_length_max = PMI.ID_MAXLEN;
                     else
                     {
                         PMIMessage msg = new PMIMessage();
@@ -677,7 +677,7 @@ namespace PrilaBex
                 if (_name_length_max == -1)
                 {
                     if (singleton)
-                        _name_length_max = 100;
+                        _name_length_max = PMI.NAME_MAXLEN;
                     else
                     {
                         PMIMessage msg = new PMIMessage();
@@ -708,7 +708,7 @@ namespace PrilaBex
                 if (_key_length_max == -1)
                 {
                     if (singleton)
-                        _key_length_max = 256;
+                        _key_length_max = PMI.KEY_MAXLEN;
                     else
                     {
                         PMIMessage msg = new PMIMessage();
@@ -739,7 +739,7 @@ namespace PrilaBex
                 if (_value_length_max == -1)
                 {
                     if (singleton)
-                        _value_length_max = 32768;
+                        _value_length_max = PMI.VALUE_MAXLEN;
                     else
                     {
                         PMIMessage msg = new PMIMessage();

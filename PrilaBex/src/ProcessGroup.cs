@@ -773,7 +773,7 @@ namespace PrilaBex
                         break;
                     case "id_maxlen":
                         result.name = "id_maxlen";
-                        result.data["id_maxlen"] = 100.ToString();
+                        result.data["id_maxlen"] = PMI.ID_MAXLEN.ToString();
                         break;
                     case "barrier":
                         pmi.Barrier();
@@ -805,15 +805,15 @@ namespace PrilaBex
                         break;
                     case "name_maxlen":
                         result.name = "name_maxlen";
-                        result.data["name_maxlen"] = 100.ToString();
+                        result.data["name_maxlen"] = PMI.NAME_MAXLEN.ToString();
                         break;
                     case "key_maxlen":
                         result.name = "key_maxlen";
-                        result.data["key_maxlen"] = 256.ToString();
+                        result.data["key_maxlen"] = PMI.KEY_MAXLEN.ToString();
                         break;
                     case "value_maxlen":
                         result.name = "value_maxlen";
-                        result.data["value_maxlen"] = 32768.ToString();
+                        result.data["value_maxlen"] = PMI.VALUE_MAXLEN.ToString();
                         break;
                     case "create":
                         result.name = "created";
