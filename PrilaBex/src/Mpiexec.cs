@@ -2097,7 +2097,7 @@ namespace PrilaBex
 			{
 				// appnum is the section's position in aggregated_args, so config file lines count
 				// as separate applications.
-				launch_nodes.AddRange(ParseSet((string[])argument, (int)(aggregated_args.IndexOf(argument))));
+				launch_nodes.AddRange(ParseSet((string[])argument, aggregated_args.IndexOf(argument)));
 			}
 			// Every node records the job size only after all sections have been parsed, since the
 			// rank counter is complete only then.
@@ -2161,22 +2161,22 @@ namespace PrilaBex
 							case "path":
 								// path is null when the command was not found
 								if (path != null && path.Length > 0)
-									path = path + ";" + (string)(keyvals[i][j].val);
+									path = path + ";" + keyvals[i][j].val;
 								else
-									path = (string)(keyvals[i][j].val);
+									path = keyvals[i][j].val;
 								break;
 							case "env":
-								Hashtable map = SmpdPmi.ParseLineTrue((string)(keyvals[i][j].val));
+								Hashtable map = SmpdPmi.ParseLineTrue(keyvals[i][j].val);
 								foreach (string key in map.Keys)
 								{
 									info.env[key] = map[key];
 								}
 								break;
 							case "host":
-								info.hostname = (string)(keyvals[i][j].val);
+								info.hostname = keyvals[i][j].val;
 								break;
 							case "hosts":
-								GetHostsFromString((string)(keyvals[i][j].val));
+								GetHostsFromString(keyvals[i][j].val);
 								break;
 							case "log":
 								info.env["MPI_WRAP_DLL_NAME"] = "mpe";
@@ -2184,11 +2184,11 @@ namespace PrilaBex
 							case "nompi":
 								break;
 							case "machinefile":
-								ParseMachinefile((string)(keyvals[i][j].val));
+								ParseMachinefile(keyvals[i][j].val);
 								break;
 							case "wdir":
 							case "dir":
-								info.dir = (string)(keyvals[i][j].val);
+								info.dir = keyvals[i][j].val;
 								break;
 							case "map":
 								try
@@ -2196,7 +2196,7 @@ namespace PrilaBex
 									// Several mappings are separated by ';', each written as
 									// "drive:share". Only the text before a second ':' becomes the
 									// share.
-									string[] drive_share = ((string)(keyvals[i][j].val)).Trim().Split(new char[] { ';' });
+									string[] drive_share = keyvals[i][j].val.Trim().Split(new char[] { ';' });
 									if (drive_share != null)
 									{
 										foreach (string pair in drive_share)
@@ -2216,7 +2216,7 @@ namespace PrilaBex
 							case "priority":
 								try
 								{
-									string[] words = ((string)(keyvals[i][j].val)).Split(new char[] { ':' });
+									string[] words = keyvals[i][j].val.Split(new char[] { ':' });
 									info.priority_class = Convert.ToInt32(words[0]);
 									if (words.Length > 1)
 									{

@@ -716,7 +716,7 @@ namespace PrilaBex
                                 }
                             }
 
-                            pmi.Init((string)pmi.id, Convert.ToInt32((string)message.data["key"]), pmi.nproc);
+                            pmi.Init(pmi.id, Convert.ToInt32((string)message.data["key"]), pmi.nproc);
 
                             result.name = "init";
                             result.data["size"] = pmi.nproc.ToString();
@@ -730,7 +730,7 @@ namespace PrilaBex
                     case "finalize":
                         {
                             exit_info[mynode.iproc].pmi_finalize_called = true;
-                            pmi.Finalize((string)pmi.id, Convert.ToInt32((string)message.data["rank"]));
+                            pmi.Finalize(pmi.id, Convert.ToInt32((string)message.data["rank"]));
 
                             result = success;
                         }
@@ -1090,7 +1090,7 @@ namespace PrilaBex
                 launch_message.env["PMI_CLIQUE"] = mynode.clique;
                 launch_message.env["PMI_APPNUM"] = mynode.appnum.ToString();
                 launch_message.env["PMI_DOMAIN"] = pmi.domain;
-                launch_message.env["PMI_KVS"] = (string)pmi.id;
+                launch_message.env["PMI_KVS"] = pmi.id;
                 launch_message.env["PMI_HOST"] = System.Net.Dns.GetHostName();
                 launch_message.env["PMI_PORT"] = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port.ToString();
                 launch_message.env["PMI_SMPD_ID"] = mynode.iproc.ToString();
