@@ -76,7 +76,7 @@ namespace PrilaBex
         string job_timedout_message;
         int num_queue_messages_outstanding;
         Hashtable queue_messages;
-        int num_histroy_messages_outstanding;
+        int num_history_messages_outstanding;
         Hashtable history_messages;
         Mutex wait_for_exit_mutex;
         bool already_waited;
@@ -106,7 +106,7 @@ namespace PrilaBex
             job_timedout_message = null;
             num_queue_messages_outstanding = 0;
             queue_messages = new Hashtable();
-            num_histroy_messages_outstanding = 0;
+            num_history_messages_outstanding = 0;
             history_messages = new Hashtable();
             mpiexec = null;
             wait_for_exit_mutex = new Mutex();
@@ -1278,16 +1278,16 @@ namespace PrilaBex
                                 {
                                     lock(typeof(ProcessGroup))
                                     {
-                                        if (num_histroy_messages_outstanding == 0)
-                                            num_histroy_messages_outstanding = mynode.nproc;
-                                        num_histroy_messages_outstanding--;
+                                        if (num_history_messages_outstanding == 0)
+                                            num_history_messages_outstanding = mynode.nproc;
+                                        num_history_messages_outstanding--;
                                         if ((string)active.data["success"] == "true" && active.data["data"] != null)
                                         {
                                             history_messages[mynode.iproc] = (string)active.data["data"];
                                         }
                                         else
                                             history_messages[mynode.iproc] = string.Format("Process {0}: error retreiving history", mynode.iproc);
-                                        if (num_histroy_messages_outstanding == 0)
+                                        if (num_history_messages_outstanding == 0)
                                         {
                                             mpiexec.WriteLine();
                                             for (i = 0; i < mynode.nproc; i++)
