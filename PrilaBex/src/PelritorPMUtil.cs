@@ -60,7 +60,7 @@ namespace PrilaBex
             si.Arguments = "/public_key";
             si.UseShellExecute = false;
             p.StartInfo = si;
-            string account_info = "";
+            string port_line = "";
             Random rand = null;
             bool success = true;
             string err_msg = "";
@@ -70,7 +70,7 @@ namespace PrilaBex
                 {
                     p.Start();
                     p.StandardInput.WriteLine(public_key_text);
-                    account_info = p.StandardOutput.ReadLine();
+                    port_line = p.StandardOutput.ReadLine();
                 }
                 catch (System.ComponentModel.Win32Exception ex)
                 {
@@ -112,7 +112,7 @@ namespace PrilaBex
             int port;
             try
             {
-                port = Int32.Parse(account_info);
+                port = Int32.Parse(port_line);
             }
             catch
             {
