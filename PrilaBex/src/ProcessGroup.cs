@@ -76,7 +76,7 @@ namespace PrilaBex
         string job_timedout_message;
         int num_queue_messages_outstanding;
         Hashtable queue_messages;
-        int num_histroy_messages_outstanding;
+        int num_history_messages_outstanding;
         Hashtable history_messages;
         Mutex wait_for_exit_mutex;
         bool already_waited;
@@ -106,7 +106,7 @@ namespace PrilaBex
             job_timedout_message = null;
             num_queue_messages_outstanding = 0;
             queue_messages = new Hashtable();
-            num_histroy_messages_outstanding = 0;
+            num_history_messages_outstanding = 0;
             history_messages = new Hashtable();
             mpiexec = null;
             wait_for_exit_mutex = new Mutex();
@@ -716,7 +716,7 @@ namespace PrilaBex
                                 }
                             }
 
-                            pmi.Init((string)pmi.id, Convert.ToInt32((string)message.data["key"]), pmi.nproc);
+                            pmi.Init(pmi.id, Convert.ToInt32((string)message.data["key"]), pmi.nproc);
 
                             result.name = "init";
                             result.data["size"] = pmi.nproc.ToString();
@@ -730,7 +730,7 @@ namespace PrilaBex
                     case "finalize":
                         {
                             exit_info[mynode.iproc].pmi_finalize_called = true;
-                            pmi.Finalize((string)pmi.id, Convert.ToInt32((string)message.data["rank"]));
+                            pmi.Finalize(pmi.id, Convert.ToInt32((string)message.data["rank"]));
 
                             result = success;
                         }
@@ -773,7 +773,7 @@ namespace PrilaBex
                         break;
                     case "id_maxlen":
                         result.name = "id_maxlen";
-                        result.data["id_maxlen"] = 100.ToString();
+                        result.data["id_maxlen"] = PMI.ID_MAXLEN.ToString();
                         break;
                     case "barrier":
                         pmi.Barrier();
@@ -805,15 +805,15 @@ namespace PrilaBex
                         break;
                     case "name_maxlen":
                         result.name = "name_maxlen";
-                        result.data["name_maxlen"] = 100.ToString();
+                        result.data["name_maxlen"] = PMI.NAME_MAXLEN.ToString();
                         break;
                     case "key_maxlen":
                         result.name = "key_maxlen";
-                        result.data["key_maxlen"] = 256.ToString();
+                        result.data["key_maxlen"] = PMI.KEY_MAXLEN.ToString();
                         break;
                     case "value_maxlen":
                         result.name = "value_maxlen";
-                        result.data["value_maxlen"] = 32768.ToString();
+                        result.data["value_maxlen"] = PMI.VALUE_MAXLEN.ToString();
                         break;
                     case "create":
                         result.name = "created";
@@ -1090,7 +1090,7 @@ namespace PrilaBex
                 launch_message.env["PMI_CLIQUE"] = mynode.clique;
                 launch_message.env["PMI_APPNUM"] = mynode.appnum.ToString();
                 launch_message.env["PMI_DOMAIN"] = pmi.domain;
-                launch_message.env["PMI_KVS"] = (string)pmi.id;
+                launch_message.env["PMI_KVS"] = pmi.id;
                 launch_message.env["PMI_HOST"] = System.Net.Dns.GetHostName();
                 launch_message.env["PMI_PORT"] = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port.ToString();
                 launch_message.env["PMI_SMPD_ID"] = mynode.iproc.ToString();
@@ -1278,16 +1278,16 @@ namespace PrilaBex
                                 {
                                     lock(typeof(ProcessGroup))
                                     {
-                                        if (num_histroy_messages_outstanding == 0)
-                                            num_histroy_messages_outstanding = mynode.nproc;
-                                        num_histroy_messages_outstanding--;
+                                        if (num_history_messages_outstanding == 0)
+                                            num_history_messages_outstanding = mynode.nproc;
+                                        num_history_messages_outstanding--;
                                         if ((string)active.data["success"] == "true" && active.data["data"] != null)
                                         {
                                             history_messages[mynode.iproc] = (string)active.data["data"];
                                         }
                                         else
                                             history_messages[mynode.iproc] = string.Format("Process {0}: error retreiving history", mynode.iproc);
-                                        if (num_histroy_messages_outstanding == 0)
+                                        if (num_history_messages_outstanding == 0)
                                         {
                                             mpiexec.WriteLine();
                                             for (i = 0; i < mynode.nproc; i++)
