@@ -121,7 +121,7 @@ namespace PrilaBex {
         }
 
         /// <summary>
-        /// The service's side of a session (form A): its version in a plain frame to everyone
+        /// The service's side of a client's first session: its version in a plain frame to everyone
         /// (a version probe closes here), the client's key checked against the public-key store,
         /// then the account; the reply is the port of a manager started for that account, to
         /// reconnect to on this host, or a failed ResultMessage.
@@ -262,8 +262,9 @@ namespace PrilaBex {
                         break;
                     case "pmi":
                     case "active":
-                        // mpiexec's answer to a PMI request of the process (channel B), or a work
-                        // request for its active side; a process gone from PMI ends not the session.
+                        // mpiexec's answer to a PMI request that the process sent over its PMI link,
+                        // or a work request for its active side; a process gone from PMI ends not the
+                        // session.
                         try {
                             lock(session_mutex) {
                                 if (msg.MessageType == "pmi") {

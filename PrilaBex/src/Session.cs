@@ -106,7 +106,7 @@ namespace PrilaBex
     public class ClientSession : Session
     {
         /// <summary>
-        /// Form A: a session with the manager service on host. The service first sends its version
+        /// A session with the manager service on host. The service first sends its version
         /// in a plain frame; the client then proves its key (FromPrivateKey), sends the account it
         /// runs as, and is told the port of the manager started for that account, on the same
         /// host, where it reconnects as in ClientSession(int, SecurityKeys). The service checks no
@@ -137,7 +137,7 @@ namespace PrilaBex
         }
 
         /// <summary>
-        /// Form B: a session with the manager started on this host by StartLocalPM, which was
+        /// A session with the manager started on this host by StartLocalPM, which was
         /// handed the public key of keys.
         /// </summary>
         public ClientSession(int port, SecurityKeys keys)
@@ -147,7 +147,7 @@ namespace PrilaBex
         }
 
         /// <summary>
-        /// Form C: reads only the version the service on host sends, then closes.
+        /// Reads only the version the service on host sends, then closes.
         /// </summary>
         public ClientSession(string host, int port, ref string version)
         {
@@ -163,7 +163,7 @@ namespace PrilaBex
         }
 
         /// <summary>
-        /// Form D: plain frames, no keys (a process's PMI link to its manager).
+        /// Plain frames, no keys (a process's PMI link to its manager).
         /// </summary>
         public ClientSession(string host, int port)
         {
@@ -171,7 +171,7 @@ namespace PrilaBex
         }
 
         /// <summary>
-        /// Form E: plain frames, no keys (the manager's link to a process's active listener).
+        /// Plain frames, no keys (the manager's link to a process's active listener).
         /// </summary>
         public ClientSession(string host, int port, bool secured) : this(host, port)
         {
