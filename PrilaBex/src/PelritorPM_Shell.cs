@@ -556,26 +556,26 @@ namespace PrilaBex {
 				        return(result);
 			        }
 		        }
-		        String depends1 = Path.Combine(user_dir, "depends" + Process.GetCurrentProcess().Id + ".exe");
-		        String depends2 = Path.Combine(user_dir, "depends" + Process.GetCurrentProcess().Id + ".dll");
-                byte[] depends_buf1 = Convert.FromBase64String(depends_exe_base64);
-                byte[] depends_buf2 = Convert.FromBase64String(depends_dll_base64);
+		        String depends_exe_file = Path.Combine(user_dir, "depends" + Process.GetCurrentProcess().Id + ".exe");
+		        String depends_dll_file = Path.Combine(user_dir, "depends" + Process.GetCurrentProcess().Id + ".dll");
+                byte[] depends_exe_bytes = Convert.FromBase64String(depends_exe_base64);
+                byte[] depends_dll_bytes = Convert.FromBase64String(depends_dll_base64);
                 // The file names carry the process id, since a named mutex does not reach across
                 // processes under Mono; the mutex serialises the threads of this process.
                 Mutex mutex = new Mutex(false, "PELRITOR_PM_DEPENDS_MUTEX");
                 mutex.WaitOne();
                 try {
-                StreamWriter writer = new StreamWriter(depends1);
+                StreamWriter writer = new StreamWriter(depends_exe_file);
                 BinaryWriter bwriter = new BinaryWriter(writer.BaseStream);
-                try { bwriter.Write(depends_buf1); } finally { bwriter.Close(); }
-                writer = new StreamWriter(depends2);
+                try { bwriter.Write(depends_exe_bytes); } finally { bwriter.Close(); }
+                writer = new StreamWriter(depends_dll_file);
                 bwriter = new BinaryWriter(writer.BaseStream);
-                try { bwriter.Write(depends_buf2); } finally { bwriter.Close(); }
+                try { bwriter.Write(depends_dll_bytes); } finally { bwriter.Close(); }
                 bwriter = null;
                 writer = null;
 
 		        Process child = new Process();
-		        child.StartInfo.FileName = depends1;
+		        child.StartInfo.FileName = depends_exe_file;
 		        child.StartInfo.Arguments = String.Format("/c /oc:\"{0}\" \"{1}\"", temp_output, exe);
                 child.StartInfo.CreateNoWindow = true;
                 child.StartInfo.ErrorDialog = false;
@@ -585,16 +585,16 @@ namespace PrilaBex {
                 child.Dispose();
                 child = null;
                 // wait for file to really be deleted
-                while (File.Exists(depends1)) {
+                while (File.Exists(depends_exe_file)) {
                     try {
-                        File.Delete(depends1);
+                        File.Delete(depends_exe_file);
                     } catch {
                         Thread.Sleep(1);
                     }
                 }
-                while (File.Exists(depends2)) {
+                while (File.Exists(depends_dll_file)) {
                     try {
-                        File.Delete(depends2);
+                        File.Delete(depends_dll_file);
                     } catch {
                         Thread.Sleep(1);
                     }

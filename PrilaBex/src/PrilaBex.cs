@@ -272,15 +272,15 @@ namespace PrilaBex {
 	public void Write(byte[] buffer) {
 	    if (buffer == null || buffer.Length == 0) return; // nothing to send
 	    MemoryStream memoryStream = new MemoryStream();
-	    CryptoStream cryptoStream2 =
+	    CryptoStream cryptoStream =
 		new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
-	    cryptoStream2.Write(buffer, 0, buffer.Length);
+	    cryptoStream.Write(buffer, 0, buffer.Length);
 	    // FlushFinalBlock adds the padding. Without it the last partial block would be missing and
 	    // the ciphertext length would be wrong.
-	    cryptoStream2.FlushFinalBlock();
+	    cryptoStream.FlushFinalBlock();
 	    byte[] cryptbuffer = memoryStream.ToArray();
 	    memoryStream.Close();
-	    cryptoStream2.Close();
+	    cryptoStream.Close();
 
 	    // Builds the whole frame (plain length, cipher length, cipher bytes) in memory first. The
 	    // lock then covers a single write, so frames from concurrent writers never interleave.
