@@ -410,8 +410,7 @@ namespace PrilaBex
             this.CreatePMIXml(xwriter);
             xwriter.Close();
             // ToArray copies only the bytes written, not the rest of the stream's capacity.
-            byte[] buffer = stream.ToArray();
-            return buffer;
+            return stream.ToArray();
         }
 
         /// <summary>

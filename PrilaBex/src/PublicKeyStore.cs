@@ -306,7 +306,7 @@ namespace PrilaBex
           {
           result = WNetGetUniversalName (exe, REMOTE_NAME_INFO_LEVEL,
             buffer, ref buflen);
-          if (result == 0)
+          if (result == NO_ERROR)
             {
             remote_name_info = (REMOTE_NAME_INFO)
             Marshal.PtrToStructure (buffer, typeof (REMOTE_NAME_INFO));

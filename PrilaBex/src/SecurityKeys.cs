@@ -281,8 +281,7 @@ namespace PrilaBex
             {
                 cipher_bytes = this.rsa.Encrypt(bytes, false);
             }
-            string cipher_text = Convert.ToBase64String(cipher_bytes);
-            return cipher_text;
+            return Convert.ToBase64String(cipher_bytes);
         }
 
         public string Decrypt(string cipher_text)
@@ -298,8 +297,7 @@ namespace PrilaBex
             {
                 bytes = this.rsa.Decrypt(cipher_bytes, false);
             }
-            string text = Encoding.Unicode.GetString(bytes);
-            return text;
+            return Encoding.Unicode.GetString(bytes);
         }
 
         public void GetPassword(bool from_console)
@@ -443,15 +441,13 @@ namespace PrilaBex
             // Wraps a symmetric key with this RSA key; DecryptKeyExchange requires the private
             // half.
             RSAPKCS1KeyExchangeFormatter key_exchange = new RSAPKCS1KeyExchangeFormatter(rsa);
-            byte[] blob = key_exchange.CreateKeyExchange(key);
-            return blob;
+            return key_exchange.CreateKeyExchange(key);
         }
 
         public byte[] DecryptKeyExchange(byte[] exchange_blob)
         {
             RSAPKCS1KeyExchangeDeformatter key_exchange = new RSAPKCS1KeyExchangeDeformatter(rsa);
-            byte[] key = key_exchange.DecryptKeyExchange(exchange_blob);
-            return key;
+            return key_exchange.DecryptKeyExchange(exchange_blob);
         }
 
         public bool FromKeyFile(string filename)

@@ -183,7 +183,7 @@ namespace PrilaBex
         /// <summary>
         /// Plain frames, no keys.
         /// </summary>
-        public ServerSession(TcpClient client, bool unsecured) : this(client, (SecurityKeys)null)
+        public ServerSession(TcpClient client, bool unsecured) : this(client, null)
         {
         }
 
