@@ -186,7 +186,7 @@ namespace PrilaBex.Tests
         }
 
         /// <summary>
-        /// The GUI's version probe (form C) gets the version, and the service goes on serving.
+        /// The GUI's version probe gets the version, and the service goes on serving.
         /// </summary>
         [Fact]
         public void VersionProbeLeavesTheServiceRunning()
