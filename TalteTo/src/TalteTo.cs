@@ -259,7 +259,7 @@ namespace TalteTo {
 
 		/// <summary>
 		/// Each field below holds one update that other threads invoke on the form; the delegate
-		/// types are declared in TalteTo.5.cs.
+		/// types are declared in TalteTo.OptionsAndVerify.cs.
 		/// </summary>
 		CredentialStoreAccountDelegate get_credential_storeAccount_delegate;
 
