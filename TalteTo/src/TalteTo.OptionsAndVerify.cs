@@ -394,8 +394,8 @@ namespace TalteTo
                 if (verified_node != null) {
                     switch (verified_node.state) {
                         case VerifiedNode.VerificationState.GOOD:
-                            using (SolidBrush ok_brush = new SolidBrush(Color.FromArgb(200, 255, 200)))
-                                e.Graphics.FillRectangle(ok_brush, e.Bounds);
+                            using (SolidBrush good_brush = new SolidBrush(Color.FromArgb(200, 255, 200)))
+                                e.Graphics.FillRectangle(good_brush, e.Bounds);
                             break;
                         case VerifiedNode.VerificationState.OK:
                             using (SolidBrush warn_brush = new SolidBrush(Color.FromArgb(204, 204, 51)))
