@@ -485,7 +485,7 @@ namespace TalteTo
             }
             StringBuilder s = new StringBuilder();
             s.AppendLine(info.OS);
-            // Anything other than ARCH_x86 is shown as Win64.
+            // Anything other than WIN32 is shown as Win64.
             s.AppendFormat("{0} - {1}\n", info.Arch == HostInfo.ARCH.WIN32 ? "Win32" : "Win64", info.ArchString);
             s.AppendFormat("CPU: {0}\n", info.CPU);
             s.AppendFormat("CPU name: {0}\n", info.CPUName);
@@ -770,7 +770,7 @@ namespace TalteTo
                     hosts[i] = hosts_listView.SelectedItems[i].Text;
                 }
                 // The mpiexec tab takes hosts as one space-separated string; the extra-options box
-                // is checked, presumably so that field is shown.
+                // is checked, so that field is shown.
                 hosts_textBox.Text = string.Join(" ", hosts);
                 if (!extra_options_checkBox.Checked)
                 {

@@ -35,7 +35,7 @@ namespace TalteTo {
 		const string PrilaBexwebPage      = "http://mpi.example";
 		/// <summary>
 		/// The two literals are joined at compile time; the trailing space in the first keeps
-		/// "selected" apart from the word before it.
+		/// "information" apart from the word after it.
 		/// </summary>
 		const string CredentialRequiredMessage = "In order to retrieve host information " +
 		                                         "an account must be selected from the Credential store first.";
